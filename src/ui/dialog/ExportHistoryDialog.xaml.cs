@@ -1,0 +1,68 @@
+using CytoDetectViewer.common;
+using CytoDetectViewer.core.model;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CytoDetectViewer.ui.dialog
+{
+    /// <summary>
+    /// ExportHistoryDialog.xaml の相互作用ロジック
+    /// </summary>
+    public partial class ExportHistoryDialog : Window
+    {
+        /// <summary>
+        /// Newest first, assuming exportDataList is kept oldest first. The list is taken once, so
+        /// the display count slices a fixed snapshot.
+        /// </summary>
+        List<ExportHistoryData> reverseList;
+        public ExportHistoryDialog(ObservableCollection<ExportHistoryData> exportDataList)
+        {
+
+            InitializeComponent();
+            IEnumerable< ExportHistoryData > tmpList= exportDataList.Reverse();
+            this.reverseList = tmpList.ToList();
+            this.ExportTable.ItemsSource = tmpList;
+        }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        /// <summary>
+        /// Shows the first displayNum rows, which are the newest ones. Example: with 10 entries,
+        /// typing 3 shows the 3 newest. Empty text or a negative number throws, and the error is
+        /// only logged.
+        /// </summary>
+        private void DisplayNumText_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            try
+            {
+                int displayNum = int.Parse(DisplayNumText.Text);
+                if (displayNum < reverseList.Count)
+                {
+                    this.ExportTable.ItemsSource = reverseList.GetRange(0, displayNum);
+                }
+            }
+            catch (Exception exc)
+            {
+                Logger.Instance.Error(exc.Message, exc);
+            }
+        }
+
+        /// <summary>
+        /// Digits only.
+        /// </summary>
+        private void DisplayNumText_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            if (!KeyInputCheck.CheckNumber(e))
+            {
+                e.Handled = true;
+            }
+        }
+    }
+}

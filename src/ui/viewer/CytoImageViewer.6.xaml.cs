@@ -1,0 +1,601 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Shapes;
+using Microsoft.Win32;
+using System.Diagnostics;
+using System.Collections.ObjectModel;
+using System.Windows.Threading;
+using System.Net.Sockets;
+using System.Threading;
+using CytoDetectViewer.core.annotation;
+using CytoDetectViewer.core.model;
+using CytoDetectViewer.ui.control;
+using CytoDetectViewer.common;
+using CytoDetectViewer.core.dialog;
+using CytoDetectViewer.Properties;
+using CytoResultViewer.ui.dialog;
+
+namespace CytoDetectViewer.ui.viewer
+{
+    public partial class CytoImageViewer : Window
+    {
+        /// <summary>
+        /// Header and entries of the input parameters. The constructor fills both, so neither is
+        /// null after construction.
+        /// </summary>
+        public class CInputParameter
+        {
+            public CHeader Header { get; set; }
+            public List<CEntry> Entries { get; set; }
+            public CInputParameter()
+            {
+                Header = new CHeader();
+                Entries = new List<CEntry>();
+            }
+
+
+            public class CHeader
+            {
+                public string BaseFolder { get; set; }  // ベースディレクトリ
+                public int SelectedIndex { get; set; }  // 開いていた画像番号
+                public bool EditAgree_f { get; set; }   // 編集済みフラグ
+
+            }
+            public class CEntry
+            {
+                public string ImagePath { get; set; }  // 画像パス
+                public string AnnotationPath { get; set; }  // 注釈パス
+                //臓器
+                public string OrganName { get; set; }
+                public string directoryPath { get; set; }
+            }
+        }
+
+
+        /// <summary>
+        /// Holds the selected pins, newest first, and keeps each pin's own selected state in step
+        /// with membership in the list.
+        /// </summary>
+        private class PinSelection : List<Pin>
+        {
+            public PinSelection()
+            {
+            }
+
+            public void Select(Pin pin)
+            {
+                // Any earlier selection is cleared, so afterwards exactly this pin is selected.
+                Deselect(this);
+                Insert(0, pin);
+                SetState(pin, true);
+                BringToFront(pin);
+            }
+
+            public void Select(List<Pin> pins)
+            {
+                Deselect(this);
+                AddRange(pins);
+                SetState(pins, true);
+                BringToFront(pins);
+            }
+
+            /// <summary>
+            /// Toggles the pin. A pin not yet in the selection is added at the front, and one
+            /// already in it is deselected.
+            /// </summary>
+            public void SelectExtended(Pin pin)
+            {
+                if (!Exists(x => x == pin))
+                {
+                    Insert(0, pin);
+                    SetState(pin, true);
+                }
+                else
+                {
+                    Deselect(pin);
+                }
+            }
+
+
+            public void SelectFocus(Pin pin)
+            {
+                // Taking the pin out first makes SelectExtended add it back at the front. Without
+                // this, an already selected pin would be deselected instead.
+                if (Exists(x => x == pin))
+                {
+                    Remove(pin);
+                }
+                SelectExtended(pin);
+            }
+
+            public void Deselect(Pin pin)
+            {
+                if (Exists(x => x == pin))
+                {
+                    Remove(pin);
+                    SetState(pin, false);
+                }
+            }
+
+            public void Deselect(List<Pin> pins)
+            {
+                SetState(pins, false);
+                RemoveAll(x => pins.Exists(y => x == y));
+            }
+
+            /// <summary>
+            /// Clears every pin's selected flag before emptying the list, since the list is what
+            /// the flags are read from.
+            /// </summary>
+            public void DeselectAll()
+            {
+                SetState(this, false);
+                Clear();
+            }
+
+            /// <summary>
+            /// Moves a pin to the front by removing it from its container and adding it back.
+            /// </summary>
+            private void BringToFront(Pin pin)
+            {
+                pin.RemoveFromContainer();
+                pin.AddToContainer();
+            }
+
+            private void BringToFront(List<Pin> pins)
+            {
+                foreach (Pin pin in pins)
+                {
+                    BringToFront(pin);
+                }
+            }
+
+            private void SetState(Pin pin, bool selected)
+            {
+                pin.Select(selected);
+            }
+
+            private void SetState(List<Pin> pins, bool selected)
+            {
+                foreach (Pin pin in pins)
+                {
+                    SetState(pin, selected);
+                }
+            }
+        }
+
+        private enum EditMode
+        {
+            None,
+            Edit,
+            New,
+            Delete
+        }
+    }
+
+    public class TCPConnect
+    {
+
+        // コネクション確立用
+        private TcpClient tcp;
+
+        // ストリーム
+        private NetworkStream ns;
+        private ManualResetEvent _connect = new ManualResetEvent(false);
+
+        public enum ReceiveMessage
+        {
+            READY,
+            OK,
+            ERROR,
+            NONE
+        }
+
+        private void ConnectCallback(IAsyncResult result)
+        {
+            _connect.Set();
+        }
+
+        // サーバーに接続する
+        public bool ConnectSocket(string ipAddress, int portNum, int timeout)
+        {
+
+            bool bRet = false;
+
+            try
+            {
+                if (tcp != null)
+                {
+                    tcp.Close();
+                    tcp = null;
+                }
+
+                string ip = ipAddress;
+                int port = portNum;
+
+                tcp = new TcpClient();
+                tcp.BeginConnect(ip, port, ConnectCallback, tcp);
+
+                Logger.Instance.Info("UseServerIP" + ipAddress);
+
+                // 制限時間内に接続されなかったらErrorにする
+                if (!_connect.WaitOne(100))
+                {
+                    tcp.Close();
+                    tcp = null;
+                    Logger.Instance.Error("接続エラー");
+                    // This is caught by the catch below, so the caller only ever sees false.
+                    throw new SocketException();
+                }
+                else
+                {
+                    // 接続エラーが出ないことが確認できたら、Streamを取り直す？
+                    System.Threading.Thread.Sleep(1000);
+                    ns = tcp.GetStream();
+                    ns.ReadTimeout = timeout;
+                    ns.WriteTimeout = timeout;
+                    bRet = true;
+                }
+
+            }
+            catch(Exception ex)
+            {
+                // Any failure leaves tcp null and returns false.
+                Logger.Instance.Error(ex.Message, ex);
+                tcp = null;
+            }
+
+            return bRet;
+        }
+
+        //通信
+        public bool SendMessage(string analyzeFolderName, CytoDetectViewer.core.model.ImageTableData imageTableData, CytoDetectViewer.core.model.ModelParameter modelParameter, double cameraInfo, string organName, string stainName)
+        {
+            bool bRet = false;
+
+            try
+            {
+                bRet = false;
+                // The path has the form "/<analyzeFolderName>/<last folder of DirectoryName>/",
+                // and the next three fields all carry this same value.
+                string basePathText = @"/" + analyzeFolderName + "/" + System.IO.Path.GetFileName(imageTableData.DirectoryName) + "/";
+                string sendMessageText = string.Empty;
+                AddMessage(ref sendMessageText, basePathText, 1);
+                AddMessage(ref sendMessageText, basePathText, 1); //データの場所
+                AddMessage(ref sendMessageText, basePathText, 1); //学習済みモデルの場所
+                AddMessage(ref sendMessageText, Settings.Default.ServerSystemPath, 1); //オペレーティングシステム
+                AddMessage(ref sendMessageText, imageTableData.FileName, 3);  //WSIファイル
+
+                AddMessage(ref sendMessageText, stainName, 1); //染色情報
+                AddMessage(ref sendMessageText, organName, 1); //臓器選択
+                AddMessage(ref sendMessageText, cameraInfo.ToString(), 1); //光学系情報
+
+                AddMessage(ref sendMessageText, modelParameter.ModelName, 3);         //モデル選択
+                AddMessage(ref sendMessageText, modelParameter.HPModelName, 1);         //モデル選択
+                // When no mean image is set, a fixed file name is sent so the field is never
+                // empty.
+                if(String.IsNullOrEmpty(modelParameter.MeanImageFileName))
+                    AddMessage(ref sendMessageText, @"mean_image.jpg", 1);
+                else
+                    AddMessage(ref sendMessageText, modelParameter.MeanImageFileName, 1);
+
+                int iLuneTemp = modelParameter.TrimmingSelectIndex;
+                AddMessage(ref sendMessageText, iLuneTemp.ToString(), 1);              //領域指定//LUNGINと同一
+                AddMessage(ref sendMessageText, modelParameter.GridInterval, 1);                    //タイルのグリッド//LUNGINと同一 切り出し画像のサイズ
+                iLuneTemp = modelParameter.TargetCorrectionIndex;
+                AddMessage(ref sendMessageText, iLuneTemp.ToString(), 1);              //対象亜型
+
+                string sTempTag = String.Empty;
+                int iTempCnt = 0;
+                ObservableCollection<CheckCellData> pTempList = new ObservableCollection<CheckCellData>();
+                if (!String.IsNullOrEmpty(organName))
+                {
+                    if(modelParameter.MarkingList != null)
+                    {
+                        foreach (CheckCellData data in modelParameter.MarkingList)
+                        {
+                            if (data.Check)
+                            {
+                                ++iTempCnt;
+                                pTempList.Add(data);
+                            }
+                        }
+                    }
+                }
+                // With no organ, no list or nothing checked, the field is "0" rather than an empty
+                // c().
+                if (iTempCnt == 0)
+                {
+                    sTempTag = "0";
+                }
+                else
+                {
+                    // Checked cells are sent as c("A","B"). Substring drops the comma after the
+                    // last name.
+                    sTempTag = "c(";
+                    foreach (CheckCellData cgData in pTempList)
+                    {
+                        if (cgData.Check)
+                        {
+                            sTempTag += "\"" + cgData.CellName + "\",";
+                        }
+                    }
+                    sTempTag = sTempTag.Substring(0, sTempTag.Length - 1);
+                    sTempTag += ")";
+                }
+                AddMessage(ref sendMessageText, sTempTag, 1);                                            //異常判定対象細胞//LUNGINと同一
+
+
+
+                sTempTag = string.Empty;
+                iTempCnt = 0;
+                pTempList = new ObservableCollection<CheckCellData>();
+                if (!String.IsNullOrEmpty(organName))
+                {
+                    if(modelParameter.ExcludeList != null)
+                    {
+                        foreach (CheckCellData data in modelParameter.ExcludeList)
+                        {
+                            if (data.Check)
+                            {
+                                ++iTempCnt;
+                                pTempList.Add(data);
+                            }
+                        }
+                    }
+                }
+                if (iTempCnt == 0)
+                {
+                    sTempTag = "0";
+                }
+                else
+                {
+                    sTempTag = "c(";
+                    foreach (CheckCellData cgData in pTempList)
+                    {
+                        if (cgData.Check)
+                        {
+                            sTempTag += "\"" + cgData.CellName + "\",";
+                        }
+                    }
+                    sTempTag = sTempTag.Substring(0, sTempTag.Length - 1);
+                    sTempTag += ")";
+                }
+                AddMessage(ref sendMessageText, sTempTag, 1);                                            //除外細胞//LUNGINと同一
+
+                AddMessage(ref sendMessageText, modelParameter.Wsi, 1);            //標本サイズ//LUNGINと同一
+                // The cutoff comes after four empty fields.
+                AddMessage(ref sendMessageText, modelParameter.ParamCutoff, 5);
+                int iTempNum = 0;
+                char cTempCnt = '0';
+                // Each parameter's No is one character and its place in the message is its
+                // distance from the previous No. For example, Nos '1' then '3' give "|v1||v3",
+                // which leaves field 2 empty. Entries whose No is longer than one character are
+                // skipped.
+                foreach (ParameterData data in modelParameter.ParameterList)
+                {
+                    char[] cWkChr = data.No.ToCharArray();
+                    if (cWkChr.Length == 1)
+                    {
+                        // At the first letter after the digits, the remaining digit slots up to
+                        // '9' are padded with empty fields. For example, a last digit of '7' adds
+                        // "||" for fields 8 and 9. Setting '@', the character just before 'A',
+                        // then makes 'A' land one field later.
+                        if (cTempCnt < 'A' && 'A' <= cWkChr[0])
+                        {
+                            iTempNum = '9' - cTempCnt;
+                            AddMessage(ref sendMessageText, string.Empty, iTempNum);
+                            cTempCnt = '@';
+                        }
+                        // A No equal to or below the previous one gives a gap of zero or less, so
+                        // no separator is added and its value runs into the previous field.
+                        iTempNum = (int)(cWkChr[0] - cTempCnt);
+                        AddMessage(ref sendMessageText, data.Value.ToString(), iTempNum);
+                        cTempCnt = cWkChr[0];
+                    }
+                }
+                // The message ends with a separator, and then CRLF is added as the line end. The
+                // whole message is sent as one UTF-8 write.
+                sendMessageText += "|";
+                bRet = true;
+
+                byte[] sendMessage = Encoding.UTF8.GetBytes(sendMessageText + "\r\n");
+                ns.Write(sendMessage, 0, sendMessage.Length);
+            }
+            catch (Exception ex)
+            {
+                // This also covers a failed write after bRet was set to true, and ns being unset
+                // when no connection was made.
+                bRet = false;
+                Logger.Instance.Error(ex.Message, ex);
+            }
+            return bRet;
+        }
+
+        /// <summary>
+        /// tcp is closed but not cleared. A later ConnectSocket closes it again before opening a
+        /// new one.
+        /// </summary>
+        public void Close()
+        {
+            if (tcp != null)
+                tcp.Close();
+        }
+        /// <summary>
+        /// Writes vacantNum separators before the value, so a count above 1 leaves empty fields.
+        /// For example, ("x", 3) appends "|||x", which is two empty fields followed by x. A count
+        /// of zero or less appends the value with no separator.
+        /// </summary>
+        private void AddMessage(ref string source, string message, int vacantNum)
+        {
+            for (int i = 0; i < vacantNum; i++)
+                source += "|";
+            source += message;
+        }
+        public ReceiveMessage Receive(int readTimeout)
+        {
+
+            ReceiveMessage ret = ReceiveMessage.NONE;
+
+            try
+            {
+                string str = string.Empty;
+                bool Receivedata = false;
+                Encoding enc = Encoding.UTF8;
+                System.IO.MemoryStream ms = new System.IO.MemoryStream();
+                byte[] byteBufffer = new byte[256];
+                int bytes = 0;
+                Stopwatch sw = new Stopwatch();
+                sw.Start();
+                // This polls without sleeping. It stops once a known reply has been read and no
+                // more data is waiting, or after readTimeout ms.
+                do
+                {
+                    // A timeout returns NONE even if part of a reply has arrived.
+                    if (sw.Elapsed.TotalMilliseconds > readTimeout)
+                    {
+                        ret = ReceiveMessage.NONE;
+                        if (byteBufffer.Length > 1)
+                        {
+                            str = System.Text.Encoding.ASCII.GetString(byteBufffer);
+                        }
+                        Logger.Instance.Warn("受信タイムアウト:");
+                        Logger.Instance.Info("Text:" + str);
+                        break;
+                    }
+
+                    //受信データがあるか確認
+                    if (ns.DataAvailable)
+                    {
+                        bytes = ns.Read(byteBufffer, 0, byteBufffer.Length);
+                        if (ms.CanRead)
+                            ms.Write(byteBufffer, 0, bytes);
+
+                        if (byteBufffer.Length > 1)
+                        {
+                            str = System.Text.Encoding.ASCII.GetString(byteBufffer);
+                            // Only the start of the latest read chunk is matched. If several
+                            // chunks arrive in one call, the last one that starts with a known
+                            // word sets the result.
+                            if (str.StartsWith("OK"))
+                            {
+                                ret = ReceiveMessage.OK;
+                                Receivedata = true;
+                            }
+                            else if (str.StartsWith("ERROR"))
+                            {
+                                ret = ReceiveMessage.ERROR;
+                                Receivedata = true;
+                            }
+                            else if (str.StartsWith("READY"))
+                            {
+                                ret = ReceiveMessage.READY;
+                                Receivedata = true;
+                            }
+                        }
+                    }
+                } while (ns.DataAvailable || Receivedata == false);
+
+                //byte型配列から変換
+                String sss = enc.GetString(ms.GetBuffer(), 0, (int)ms.Length);
+
+            }
+            catch (Exception ex)
+            {
+                // A read failure, or ns being unset, returns NONE.
+                Logger.Instance.Error(ex.Message, ex);
+            }
+
+            return ret;
+        }
+
+
+    }
+
+    /// <summary>
+    /// Adds one pin and its annotation to the shared pin, annotation and filtered lists, and can
+    /// undo the add.
+    /// </summary>
+    public class AddPinCommand : CytoDetectViewer.core.command.AbstractCommand
+    {
+        Pin pin;
+        List<Pin> pinCollection;
+        List<Annotation> annotationCollection;
+        Collection<Annotation> filteredCollection;
+
+
+        List<object> resultantObjects = new List<object>();
+
+        public AddPinCommand(Pin pin, List<Pin> pinCollection, List<Annotation> annotationCollection, Collection<Annotation> filteredCollection)
+        {
+            this.pin = pin;
+            this.pinCollection = pinCollection;
+            this.annotationCollection = annotationCollection;
+            this.filteredCollection = filteredCollection;
+        }
+
+        protected override bool prepare()
+        {
+
+            return true;
+        }
+
+        /// <summary>
+        /// The container and all three lists are updated together, and undo removes the pin from
+        /// the same four.
+        /// </summary>
+        public override void execute()
+        {
+            pin.AddToContainer();
+            pinCollection.Add(pin);
+            annotationCollection.Add(pin.Annotation);
+            filteredCollection.Add(pin.Annotation);
+
+            // After execute, getResult returns only this pin. After undo it returns an empty list.
+            resultantObjects.Clear();
+            resultantObjects.Add(pin);
+        }
+
+        public override void undo()
+        {
+            pin.RemoveFromContainer();
+            pinCollection.Remove(pin);
+            annotationCollection.Remove(pin.Annotation);
+            filteredCollection.Remove(pin.Annotation);
+
+            resultantObjects.Clear();
+        }
+
+        public override void redo()
+        {
+
+            // Redo repeats execute, so the pin is shown and listed again.
+            execute();
+        }
+
+        public override List<object> getResult<Object>()
+        {
+
+            return resultantObjects;
+        }
+    }
+    /// <summary>
+    /// Builds one AddPinCommand per pin, all sharing the same lists.
+    /// </summary>
+    public class AddPinsCommand : CytoDetectViewer.core.command.CompoundCommand
+    {
+        public AddPinsCommand(List<Pin> pins, List<Pin> pinCollection, List<Annotation> annotationCollection, Collection<Annotation> filteredCollection)
+        {
+            foreach (Pin pin in pins)
+            {
+                this.commandList.Add(new AddPinCommand(pin, pinCollection, annotationCollection, filteredCollection));
+            }
+        }
+
+    }
+}

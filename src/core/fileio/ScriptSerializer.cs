@@ -403,6 +403,7 @@ namespace CytoDetectViewer.core.fileio
 
                    
             }
+            sts = true;
 
             return sts;
         }

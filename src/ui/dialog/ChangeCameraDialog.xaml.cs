@@ -122,7 +122,8 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void cameraTable_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if(((string)cameraTable.CurrentColumn.Header).StartsWith("解像度"))
+            // The check-box column has no header, so its keys pass unchecked.
+            if((cameraTable.CurrentColumn.Header as string)?.StartsWith("解像度") == true)
             {
                 if (!CytoDetectViewer.common.KeyInputCheck.CheckNumber(e))
                 {

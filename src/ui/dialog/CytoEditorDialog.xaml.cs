@@ -1,4 +1,3 @@
-using CytoDetectViewer.ctrl;
 using System.Windows;
 
 namespace CytoDetectViewer.ui.dialog

@@ -35,18 +35,15 @@ namespace CytoDetectViewer.ui.dialog
 
         /// <summary>
         /// Shows the first displayNum rows, which are the newest ones. Example: with 10 entries,
-        /// typing 3 shows the 3 newest. Empty text or a negative number throws, and the error is
-        /// only logged.
+        /// typing 3 shows the 3 newest, and a count at or above 10 shows all. Empty text or a
+        /// negative number throws, and the error is only logged.
         /// </summary>
         private void DisplayNumText_TextChanged(object sender, TextChangedEventArgs e)
         {
             try
             {
                 int displayNum = int.Parse(DisplayNumText.Text);
-                if (displayNum < reverseList.Count)
-                {
-                    this.ExportTable.ItemsSource = reverseList.GetRange(0, displayNum);
-                }
+                this.ExportTable.ItemsSource = reverseList.GetRange(0, Math.Min(displayNum, reverseList.Count));
             }
             catch (Exception exc)
             {

@@ -1,7 +1,6 @@
 using CytoDetectViewer.ui.control;
 using CytoDetectViewer.ui.dialog;
 using CytoDetectViewer.core;
-using CytoDetectViewer.core.config;
 using CytoDetectViewer.core.command;
 using System;
 using System.Collections.Generic;

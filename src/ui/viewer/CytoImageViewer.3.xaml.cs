@@ -4,8 +4,6 @@ using CytoDetectViewer.core.model;
 using CytoDetectViewer.Properties;
 using CytoDetectViewer.ui.control;
 using CytoDetectViewer.ui.dialog;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem.SystemProperties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -26,7 +24,6 @@ using System.Windows.Media.Media3D;
 using System.Data;
 using log4net;
 using System.Runtime.Versioning;
-using CytoDetectViewer.ui.renderer;
 using System.Xml.Serialization;
 using Path = System.Windows.Shapes.Path;
 

@@ -11,9 +11,6 @@ using CytoDetectViewer.ui;
 using CytoDetectViewer.core.command;
 using CytoDetectViewer.ui.control;
 using CytoDetectViewer.core;
-using CytoDetectViewer.core.cytogenetics;
-using Microsoft.WindowsAPICodePack.Shell;
-using IWshRuntimeLibrary;
 
 namespace CytoDetectViewer.ui.viewer
 {

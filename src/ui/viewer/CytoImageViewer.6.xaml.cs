@@ -12,13 +12,10 @@ using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using System.Net.Sockets;
 using System.Threading;
-using CytoDetectViewer.core.annotation;
 using CytoDetectViewer.core.model;
 using CytoDetectViewer.ui.control;
 using CytoDetectViewer.common;
-using CytoDetectViewer.core.dialog;
 using CytoDetectViewer.Properties;
-using CytoResultViewer.ui.dialog;
 
 namespace CytoDetectViewer.ui.viewer
 {
@@ -172,6 +169,7 @@ namespace CytoDetectViewer.ui.viewer
         private enum EditMode
         {
             None,
+            View = None,
             Edit,
             New,
             Delete

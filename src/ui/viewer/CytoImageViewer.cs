@@ -1,12 +1,6 @@
 using CytoDetectViewer.common;
 using CytoDetectViewer.core.command;
-using CytoDetectViewer.core.command.annotation;
-using CytoDetectViewer.core.command.edit;
-using CytoDetectViewer.core.extension.model.wsi_dicom;
 using CytoDetectViewer.core.model;
-using CytoDetectViewer.core.parameter;
-using CytoDetectViewer.core.reader;
-using CytoDetectViewer.core.writer;
 using CytoDetectViewer.Properties;
 using CytoDetectViewer.ui.control;
 using CytoDetectViewer.ui.dialog;

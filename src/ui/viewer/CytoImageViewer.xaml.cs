@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.IO;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using CytoDetectViewer.ui.dialog;
 using CytoDetectViewer.core.model;
 using CytoDetectViewer.core.command;

@@ -7,6 +7,9 @@ using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
+// ConnectSocket waits only 100 ms for the connection, so no other test may load the machine meanwhile.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CytoDetectViewer.Tests
 {
     public class TCPConnectTests

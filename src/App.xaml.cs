@@ -71,7 +71,7 @@ namespace CytoDetectViewer
         }
 
         /// <summary>
-        /// 入力ファイルを読み込んでビューアを表示する。全員に同意する回答なら以後確認しないよう入力ファイルに残す
+        /// 入力ファイルを読み込んでビューアを表示する。「今後すべて同意する」の回答なら以後確認しないよう入力ファイルに残す
         /// </summary>
         private bool StartViewer(string inputFile)
         {

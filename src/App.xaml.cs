@@ -75,6 +75,7 @@ namespace CytoDetectViewer
         /// </summary>
         private bool StartViewer(string inputFile)
         {
+            inputFile = System.IO.Path.GetFullPath(inputFile);
             CytoImageViewer.CInputParameter input;
             if (!XmlFileUtility.LoadXmlFile(inputFile, out input) || input.Entries.Count == 0)
             {
@@ -100,6 +101,7 @@ namespace CytoDetectViewer
         /// </summary>
         private bool EditList<T>(string listFile, System.Func<T, T> showDialog) where T : class
         {
+            listFile = System.IO.Path.GetFullPath(listFile);
             T list;
             if (!XmlFileUtility.LoadXmlFile(listFile, out list))
             {

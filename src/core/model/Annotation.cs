@@ -34,7 +34,7 @@ namespace CytoDetectViewer.core.model
         public string Judgement { get; set; }
 
         /// <summary>
-        /// 現在の臓器と表示形式での判定名。設定時は表示名が一致する細胞の英語名を、無ければ値をそのまま保持する
+        /// 現在の臓器と表示形式での判定名。設定時は表示名またはいずれかの表記が一致する細胞の英語名を、無ければ値をそのまま保持する
         /// </summary>
         [XmlIgnore]
         public string DisplayJudgement
@@ -47,8 +47,8 @@ namespace CytoDetectViewer.core.model
             set
             {
                 CellNameDataList list = Globals.GetOrganToCellNameList(Globals.OrganName);
-                CellNameData cell = list.Find(x =>
-                    CellNameDataListHelper.CellNameInEncoding(list, Globals.CytoEncoding, x.English) == value);
+                CellNameData cell = list.Find(x => x.English == value || x.Japanese == value || x.Abbreviation == value
+                    || CellNameDataListHelper.CellNameInEncoding(list, Globals.CytoEncoding, x.English) == value);
                 Judgement = (cell != null) ? cell.English : value;
             }
         }

@@ -364,6 +364,8 @@ namespace CytoDetectViewer.ui.viewer
                                 // pin.
                                 newPin.Position = new Point(newPin.Annotation.X + 10, newPin.Annotation.Y + 10);
                             }
+                            newPin.Annotation.X = (int)newPin.Position.X;
+                            newPin.Annotation.Y = (int)newPin.Position.Y;
                             RefreshPinSize(newPin);
                             copies.Add(newPin);
                         }

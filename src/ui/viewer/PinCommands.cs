@@ -2,6 +2,7 @@ using CytoDetectViewer.common;
 using CytoDetectViewer.core.command;
 using CytoDetectViewer.core.model;
 using CytoDetectViewer.ui.control;
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -130,7 +131,7 @@ namespace CytoDetectViewer.ui.viewer
     }
 
     /// <summary>
-    /// 編集したアノテーションの判定名・確率・色・編集者をピンに反映する
+    /// 編集したアノテーションの判定名・色・編集者をピンに反映する。確率はダイアログで読み取り専用なのでピンごとの値のまま
     /// </summary>
     public class ModifyPinCommand : AbstractCommand
     {
@@ -175,7 +176,6 @@ namespace CytoDetectViewer.ui.viewer
         private void Apply(Annotation source)
         {
             pin.Annotation.Judgement = source.Judgement;
-            pin.Annotation.Probability = source.Probability;
             pin.Annotation.PinColor = source.PinColor;
             pin.Annotation.LastPerson = source.LastPerson;
             pin.Refresh();
@@ -243,7 +243,7 @@ namespace CytoDetectViewer.ui.viewer
             // 無かったリストには戻さない
             if (pinIndex >= 0) pinCollection.Insert(pinIndex, pin);
             if (annotationIndex >= 0) annotationCollection.Insert(annotationIndex, pin.Annotation);
-            if (filteredIndex >= 0) filteredCollection.Insert(filteredIndex, pin.Annotation);
+            if (filteredIndex >= 0) filteredCollection.Insert(Math.Min(filteredIndex, filteredCollection.Count), pin.Annotation);
             pin.AddToContainer();
 
             resultantObjects.Clear();

@@ -60,9 +60,9 @@ namespace CytoDetectViewer.ui.dialog
                 return;
             }
 
+            // DisplayJudgement の設定でどの表記の既知の名前も英語名になっているので、英語名だけを調べる
             CellNameDataList list = Globals.GetOrganToCellNameList(Globals.OrganName);
-            string name = Annotation.Judgement;
-            IsNewCytoName = !list.Exists(x => x.English == name || x.Japanese == name || x.Abbreviation == name);
+            IsNewCytoName = !list.Exists(x => x.English == Annotation.Judgement);
             Annotation.PinColor = CellNameDataListHelper.CellColorInEnglish(list, Annotation.Judgement, Annotation.PinColor);
             this.DialogResult = true;
         }

@@ -83,6 +83,7 @@ namespace CytoDetectViewer.Tests
         {
             var model = Model();
             model.HistSize = "64";
+            model.HPModelName = "高倍率モデル";
             model.ParameterList.Clear();
             foreach (ParameterData known in new ScriptData().ParameterList)
             {
@@ -99,6 +100,7 @@ namespace CytoDetectViewer.Tests
             Assert.Equal("64", data.HistSize);
             Assert.Null(data.HistInterval);
             Assert.Equal("modelA", data.ModelName);
+            Assert.Equal("高倍率モデル", data.HPModelName);
             Assert.Equal(2, data.TrimmingSelectIndex);
             Assert.Equal("256", data.GridInterval);
             Assert.Equal("0.5", data.ParamCutoff);

@@ -30,9 +30,10 @@ namespace CytoDetectViewer.core.fileio
 
         public bool Load(string filePath)
         {
-            // The file is read as Shift_JIS. ScriptData is replaced only after every line has been
-            // read. On any exception, such as a value that int.Parse or Double.Parse rejects, the
-            // error is logged, false is returned and the previous ScriptData stays.
+            // The file is read as UTF-8, the encoding Save writes. ScriptData is replaced only after
+            // every line has been read. On any exception, such as a value that int.Parse or
+            // Double.Parse rejects, the error is logged, false is returned and the previous
+            // ScriptData stays.
             bool sts = false;
             StreamReader sr;
             ScriptData _data = new ScriptData();
@@ -40,7 +41,7 @@ namespace CytoDetectViewer.core.fileio
 
             try
             {
-                using (sr = new StreamReader(filePath, Encoding.GetEncoding("Shift_JIS")))
+                using (sr = new StreamReader(filePath, Encoding.UTF8))
                 {
                     while ((sr.EndOfStream) == false)
                     {

@@ -19,6 +19,21 @@ namespace CytoDetectViewer.core.model
         /// </summary>
         public int ngCnt;
 
+        public AnalyzeServerData()
+        {
+        }
+
+        public AnalyzeServerData(AnalyzeServerData source)
+        {
+            ngCnt = source.ngCnt;
+            ServerNum = source.ServerNum;
+            IpAddress = source.IpAddress;
+            PortNum = source.PortNum;
+            check = source.check;
+            color = source.color;
+            Error = source.Error;
+        }
+
         public int ServerNum { get; set; }
 
         public string IpAddress { get; set; }

@@ -47,11 +47,12 @@ namespace CytoDetectViewer.ui.dialog
 
         /// <summary>
         /// Checking a model also checks every row of its stain in the stain grid, so a checked
-        /// model never sits under an unchecked stain.
+        /// model never sits under an unchecked stain. The row is the one whose box changed, which
+        /// need not be the selected row.
         /// </summary>
         private void Ide_Checked(object sender, RoutedEventArgs e)
         {
-            AnalyzeModel analyzeModel = (AnalyzeModel)IdeDataGrid.SelectedItem;
+            AnalyzeModel analyzeModel = (AnalyzeModel)((FrameworkElement)sender).DataContext;
             if (analyzeModel != null)
             {
                 string stainName = analyzeModel.StainName;
@@ -76,7 +77,7 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void Stain_Checked(object sender, RoutedEventArgs e)
         {
-            AnalyzeModel analyzeModel = (AnalyzeModel)StainDataGrid.SelectedItem;
+            AnalyzeModel analyzeModel = (AnalyzeModel)((FrameworkElement)sender).DataContext;
             if (analyzeModel != null)
             {
                 string organName = analyzeModel.OrganName;
@@ -91,18 +92,18 @@ namespace CytoDetectViewer.ui.dialog
         }
 
         /// <summary>
-        /// Unchecking a stain clears the model checks for that stain name across the whole
-        /// changeList, not only the rows shown.
+        /// Unchecking a stain clears the model checks for that stain within its organ across the
+        /// whole changeList, not only the rows shown.
         /// </summary>
         private void Stain_Unchecked(object sender, RoutedEventArgs e)
         {
-            AnalyzeModel analyzeModel = (AnalyzeModel)StainDataGrid.SelectedItem;
+            AnalyzeModel analyzeModel = (AnalyzeModel)((FrameworkElement)sender).DataContext;
             if (analyzeModel != null)
             {
                 string stainName = analyzeModel.StainName;
                 foreach (AnalyzeModel analyzeModelTag in changeList)
                 {
-                    if (analyzeModelTag.StainName == stainName)
+                    if (analyzeModelTag.OrganName == analyzeModel.OrganName && analyzeModelTag.StainName == stainName)
                     {
                         analyzeModelTag.IdeCheck = false;
                     }
@@ -120,7 +121,7 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void Organ_Unchecked(object sender, RoutedEventArgs e)
         {
-            AnalyzeModel analyzeModel = (AnalyzeModel)OrganDataGrid.SelectedItem;
+            AnalyzeModel analyzeModel = (AnalyzeModel)((FrameworkElement)sender).DataContext;
             if (analyzeModel != null)
             {
                 string organName = analyzeModel.OrganName;
@@ -141,7 +142,7 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void DisplayStain_Click(object sender, RoutedEventArgs e)
         {
-            string organName = ((AnalyzeModel)OrganDataGrid.SelectedValue).OrganName;
+            string organName = ((AnalyzeModel)((FrameworkElement)sender).DataContext).OrganName;
 
             StainDataGrid.ItemsSource = changeList.GetSameStainAnalyzeModel(organName);
 
@@ -170,17 +171,17 @@ namespace CytoDetectViewer.ui.dialog
         }
 
         /// <summary>
-        /// Requires a selected row in both IdeDataGrid and StainDataGrid. The model grid is rebuilt
-        /// from changeList because the removal is made there, not in the grid's source.
+        /// Removes the model of the button's row. The model grid is rebuilt from changeList
+        /// because the removal is made there, not in the grid's source.
         /// </summary>
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            AnalyzeModel analyzeModel = (AnalyzeModel)IdeDataGrid.SelectedItem;
+            AnalyzeModel analyzeModel = (AnalyzeModel)((FrameworkElement)sender).DataContext;
 
             changeList.Remove(analyzeModel);
 
-            string organName = ((AnalyzeModel)StainDataGrid.SelectedItem).OrganName;
-            string stainName = ((AnalyzeModel)StainDataGrid.SelectedItem).StainName;
+            string organName = analyzeModel.OrganName;
+            string stainName = analyzeModel.StainName;
 
             IdeDataGrid.ItemsSource = changeList.GetAnalyzeModelInOrganAndStain(organName, stainName);
 
@@ -192,8 +193,8 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void DisplayIde_Click(object sender, RoutedEventArgs e)
         {
-            string organName = ((AnalyzeModel)StainDataGrid.SelectedItem).OrganName;
-            string stainName = ((AnalyzeModel)StainDataGrid.SelectedItem).StainName;
+            string organName = ((AnalyzeModel)((FrameworkElement)sender).DataContext).OrganName;
+            string stainName = ((AnalyzeModel)((FrameworkElement)sender).DataContext).StainName;
 
             IdeDataGrid.ItemsSource = changeList.GetAnalyzeModelInOrganAndStain(organName, stainName);
 

@@ -2,6 +2,7 @@ using CytoDetectViewer.common;
 using CytoDetectViewer.core.model;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -13,13 +14,14 @@ namespace CytoDetectViewer.ui.dialog
     public partial class AnalyzeServerDialog : Window
     {
         /// <summary>
-        /// Rows flagged with an error start unchecked and drawn in red. The color reaches all three
-        /// text columns through their Foreground bindings.
+        /// The rows are copies, so Cancel leaves the caller's list as it was. Rows flagged with an
+        /// error start unchecked and drawn in red. The color reaches all three text columns
+        /// through their Foreground bindings.
         /// </summary>
         public AnalyzeServerDialog(ObservableCollection<AnalyzeServerData> iniList)
         {
             InitializeComponent();
-            ObservableCollection<AnalyzeServerData> resultList = new ObservableCollection<AnalyzeServerData>(iniList);
+            ObservableCollection<AnalyzeServerData> resultList = new ObservableCollection<AnalyzeServerData>(iniList.Select(x => new AnalyzeServerData(x)));
             IpTable.ItemsSource = resultList;
             foreach (AnalyzeServerData tag in resultList)
             {
@@ -131,11 +133,11 @@ namespace CytoDetectViewer.ui.dialog
         /// <summary>
         /// Columns are told apart by their header text, so these strings must match the headers in
         /// the XAML. Port and server number accept digits only. The IP address column also accepts
-        /// periods.
+        /// periods. With no current cell no key is filtered.
         /// </summary>
         private void IpTable_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if ((string)IpTable.CurrentColumn.Header == "サーバ番号" || (string)IpTable.CurrentColumn.Header == "ポート番号")
+            if ((string)IpTable.CurrentColumn?.Header == "サーバ番号" || (string)IpTable.CurrentColumn?.Header == "ポート番号")
             {
                 if (!KeyInputCheck.CheckNumber(e))
                 {
@@ -143,7 +145,7 @@ namespace CytoDetectViewer.ui.dialog
                     return;
                 }
             }
-            else if ((string)IpTable.CurrentColumn.Header == "IPアドレス")
+            else if ((string)IpTable.CurrentColumn?.Header == "IPアドレス")
             {
                 if (!KeyInputCheck.CheckNumber(e) && !KeyInputCheck.CheckPeriod(e))
                 {

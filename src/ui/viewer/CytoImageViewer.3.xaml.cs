@@ -342,9 +342,10 @@ namespace CytoDetectViewer.ui.viewer
                         {
                             Pin newPin = NewPin();
                             newPin.Annotation = annotation;
-                            // Probability is reset to 100 and the editor set to the current user,
-                            // as for a new pin.
-                            newPin.Annotation.Number = annotationCollection.Count + 1;
+                            // Numbers continue past the copies already made, since the collection
+                            // grows only when the command runs. Probability is reset to 100 and the
+                            // editor set to the current user, as for a new pin.
+                            newPin.Annotation.Number = annotationCollection.Count + copies.Count + 1;
                             newPin.Annotation.Probability = 100.0d;
                             newPin.Annotation.LastPerson = GetEditorName();
                             // With a valid paste position the first copy lands there and each

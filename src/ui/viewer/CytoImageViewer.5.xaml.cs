@@ -329,8 +329,11 @@ namespace CytoDetectViewer.ui.viewer
                     // Branches are tested in order and the first equal category wins, so if two
                     // category fields hold the same value, the earlier branch sets the position. A
                     // judgement that matches no branch, offTarget included, draws nothing here,
-                    // and the tab is still selected below.
-                    if (nextPin.Annotation.DisplayJudgement == miniDeviation00)
+                    // and the tab is still selected below, as when no marker was found.
+                    if (nextPin == null)
+                    {
+                    }
+                    else if (nextPin.Annotation.DisplayJudgement == miniDeviation00)
                     {
                         Point targetPoint = TargetMarkerPoint(miniDeviation00);
 
@@ -656,8 +659,11 @@ namespace CytoDetectViewer.ui.viewer
 
                     // This uses the same chain and offsets as btnPrev_Click; keep the two in step
                     // when changing a category's position. As there, the first equal category
-                    // wins, and an unmatched judgement draws nothing.
-                    if (nextPin.Annotation.DisplayJudgement == miniDeviation00)
+                    // wins, and an unmatched judgement or no marker draws nothing.
+                    if (nextPin == null)
+                    {
+                    }
+                    else if (nextPin.Annotation.DisplayJudgement == miniDeviation00)
                     {
                         Point targetPoint = TargetMarkerPoint(miniDeviation00);
 

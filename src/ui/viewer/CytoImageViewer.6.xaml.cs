@@ -217,6 +217,7 @@ namespace CytoDetectViewer.ui.viewer
                 int port = portNum;
 
                 tcp = new TcpClient();
+                _connect.Reset();
                 tcp.BeginConnect(ip, port, ConnectCallback, tcp);
 
                 Logger.Instance.Info("UseServerIP" + ipAddress);
@@ -243,8 +244,9 @@ namespace CytoDetectViewer.ui.viewer
             }
             catch(Exception ex)
             {
-                // Any failure leaves tcp null and returns false.
+                // Any failure closes tcp, leaves it null and returns false.
                 Logger.Instance.Error(ex.Message, ex);
+                tcp?.Close();
                 tcp = null;
             }
 

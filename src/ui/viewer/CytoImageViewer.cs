@@ -670,6 +670,7 @@ namespace CytoDetectViewer.ui.viewer
 
                 if(deletingLastPin != null)
                 {
+                    SelectPin(deletingLastPin);
                     UpdateCommandUI();
                 }
             }

@@ -282,7 +282,8 @@ namespace CytoDetectViewer.ui.viewer
 
                 // Each history entry from the second up to, but not including, the last is
                 // compared with the one before it. The first entry has no predecessor to compare
-                // against.
+                // against, and the last is the working copy of the newest file entry that
+                // LoadAnnotationFile appends, so the newest file entry is the last one compared.
                 for (int index = 1; index < this.annotationHistory.Entries.Count - 1; ++index)
                 {
                     this.MarkAnnotationsDirty(
@@ -490,7 +491,7 @@ namespace CytoDetectViewer.ui.viewer
                 {
                     // The file at BaseFolder plus directoryPath must hold one number in the
                     // current culture's format. A missing file or unparsable text throws into the
-                    // empty catch, and the method returns (0, 0).
+                    // catch, which logs it, and the method returns (0, 0).
                     pixel = Convert.ToDouble(File.ReadAllText(System.IO.Path.Combine(
                         InputParameter.Header.BaseFolder, InputParameter.Entries[InputParameter.Header.SelectedIndex].directoryPath)));
                 }
@@ -564,9 +565,9 @@ namespace CytoDetectViewer.ui.viewer
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Logger.Instance.Error(ex.Message, ex);
             }
 
             return outPoint;

@@ -122,8 +122,9 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void cameraTable_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            // The check-box column has no header, so its keys pass unchecked.
-            if((cameraTable.CurrentColumn.Header as string)?.StartsWith("解像度") == true)
+            // The check-box column has no header, so its keys pass unchecked, as do all keys when
+            // there is no current cell.
+            if((cameraTable.CurrentColumn?.Header as string)?.StartsWith("解像度") == true)
             {
                 if (!CytoDetectViewer.common.KeyInputCheck.CheckNumber(e))
                 {

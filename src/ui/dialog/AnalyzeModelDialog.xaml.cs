@@ -193,8 +193,9 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void DisplayIde_Click(object sender, RoutedEventArgs e)
         {
-            string organName = ((AnalyzeModel)((FrameworkElement)sender).DataContext).OrganName;
-            string stainName = ((AnalyzeModel)((FrameworkElement)sender).DataContext).StainName;
+            AnalyzeModel analyzeModel = (AnalyzeModel)((FrameworkElement)sender).DataContext;
+            string organName = analyzeModel.OrganName;
+            string stainName = analyzeModel.StainName;
 
             IdeDataGrid.ItemsSource = changeList.GetAnalyzeModelInOrganAndStain(organName, stainName);
 

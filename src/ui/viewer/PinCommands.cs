@@ -10,6 +10,87 @@ using System.Windows;
 namespace CytoDetectViewer.ui.viewer
 {
     /// <summary>
+    /// Adds one pin and its annotation to the shared pin, annotation and filtered lists, and can
+    /// undo the add.
+    /// </summary>
+    public class AddPinCommand : CytoDetectViewer.core.command.AbstractCommand
+    {
+        Pin pin;
+        List<Pin> pinCollection;
+        List<Annotation> annotationCollection;
+        Collection<Annotation> filteredCollection;
+
+
+        List<object> resultantObjects = new List<object>();
+
+        public AddPinCommand(Pin pin, List<Pin> pinCollection, List<Annotation> annotationCollection, Collection<Annotation> filteredCollection)
+        {
+            this.pin = pin;
+            this.pinCollection = pinCollection;
+            this.annotationCollection = annotationCollection;
+            this.filteredCollection = filteredCollection;
+        }
+
+        protected override bool prepare()
+        {
+
+            return true;
+        }
+
+        /// <summary>
+        /// The container and all three lists are updated together, and undo removes the pin from
+        /// the same four.
+        /// </summary>
+        public override void execute()
+        {
+            pin.AddToContainer();
+            pinCollection.Add(pin);
+            annotationCollection.Add(pin.Annotation);
+            filteredCollection.Add(pin.Annotation);
+
+            // After execute, getResult returns only this pin. After undo it returns an empty list.
+            resultantObjects.Clear();
+            resultantObjects.Add(pin);
+        }
+
+        public override void undo()
+        {
+            pin.RemoveFromContainer();
+            pinCollection.Remove(pin);
+            annotationCollection.Remove(pin.Annotation);
+            filteredCollection.Remove(pin.Annotation);
+
+            resultantObjects.Clear();
+        }
+
+        public override void redo()
+        {
+
+            // Redo repeats execute, so the pin is shown and listed again.
+            execute();
+        }
+
+        public override List<object> getResult<Object>()
+        {
+
+            return resultantObjects;
+        }
+    }
+    /// <summary>
+    /// Builds one AddPinCommand per pin, all sharing the same lists.
+    /// </summary>
+    public class AddPinsCommand : CytoDetectViewer.core.command.CompoundCommand
+    {
+        public AddPinsCommand(List<Pin> pins, List<Pin> pinCollection, List<Annotation> annotationCollection, Collection<Annotation> filteredCollection)
+        {
+            foreach (Pin pin in pins)
+            {
+                this.commandList.Add(new AddPinCommand(pin, pinCollection, annotationCollection, filteredCollection));
+            }
+        }
+
+    }
+    /// <summary>
     /// 複数ピンの判定名（英語名）と編集者を変え、判定名の色で塗り直す。取り消すと元の判定名・色・編集者に戻す
     /// </summary>
     public class ChangeCytoNamesCommand : AbstractCommand

@@ -137,14 +137,14 @@ namespace CytoDetectViewer.ui.viewer
 		private void SetDialogPosition(Window dialog, Pin pin, Point pinPosition)
 		{
 			// Canvas上の座標をViewr内の座標に変換しつつ、ダイアログ用のオフセットを加算する
-			var iVPos = this.imageCanvas.TranslatePoint(pinPosition + DIALOG_DELTA_PIN, this.imageViewer);
+			var posInViewer = this.imageCanvas.TranslatePoint(pinPosition + DIALOG_DELTA_PIN, this.imageViewer);
 			// スクリーン上のオブジェクトの座標を基準にすれば間違いなくダイアログの位置はViewer内に収まる
 			var viewerTopLeft = this.imageViewer.PointToScreen(new Point());
 			// X is capped so the dialog's right edge stays within the work area width. Y places
 			// the dialog above the pin and stops at 0; a pin at screen Y 150 with a 200-high
 			// dialog gives Top 0.
-			dialog.Left = Math.Min(viewerTopLeft.X + iVPos.X, SystemParameters.WorkArea.Width - dialog.Width);
-			dialog.Top = Math.Max(viewerTopLeft.Y + iVPos.Y - dialog.Height, 0);
+			dialog.Left = Math.Min(viewerTopLeft.X + posInViewer.X, SystemParameters.WorkArea.Width - dialog.Width);
+			dialog.Top = Math.Max(viewerTopLeft.Y + posInViewer.Y - dialog.Height, 0);
 		}
 
 		private void SetDialogPosition(Window dialog, MenuItem menuItem)
@@ -187,15 +187,15 @@ namespace CytoDetectViewer.ui.viewer
 			// English checked. There is no duplicate check, so adding an existing name gives a
 			// second entry.
 			var cellName = new CellNameData { CheckEn = true, CheckJp = false, CheckAb = false, English = cytoName, Japanese = cytoName, Abbreviation = cytoName, NumericText = "" };
-			var celllList = Globals.GetOrganToCellNameList(Globals.OrganName);
-			celllList.Add(cellName);
+			var cellList = Globals.GetOrganToCellNameList(Globals.OrganName);
+			cellList.Add(cellName);
 
 			// 変更内容をファイルに保存しておく
 			CellNameSerializer serializer = new CellNameSerializer();
 			// The whole organ list is rewritten to <OrganName>.txt in AppCellNameFolder. A save
 			// failure throws to the caller after the in-memory list already holds the new entry.
 			var cellnameFile = System.IO.Path.Combine(Globals.AppCellNameFolder, Globals.OrganName + ".txt");
-			serializer.cellNameDataList = celllList;
+			serializer.cellNameDataList = cellList;
 			serializer.Save(cellnameFile);
 
 			return cellName;
@@ -267,12 +267,12 @@ namespace CytoDetectViewer.ui.viewer
 
 					// 取り消し操作時にアノテーションを空にしてはいけない
 					// 起動時の情報はコピーしておいて追加しておこう
-					var firstEntry = new AnnotationHistory.Entry();
-					firstEntry.Annotations = annotations;
+					var workingEntry = new AnnotationHistory.Entry();
+					workingEntry.Annotations = annotations;
 					// The working copy is appended after the loaded entries, so the entries read
 					// from the file stay as they were. The index then points at this working
 					// entry, which IsHistoryBrowsing treats as not browsing.
-					this.annotationHistory.Entries.Add(firstEntry);
+					this.annotationHistory.Entries.Add(workingEntry);
 					// 今見ているリストのインデックスを記録
 					this.annotationHistoryIndex = this.annotationHistory.Entries.Count - 1;
 				}
@@ -308,9 +308,9 @@ namespace CytoDetectViewer.ui.viewer
 
 					// 保存時に異なるエントリーで上書きしてしまうので最新のを複製しておく
 					annotations = Annotation.CopyCollection(this.annotationHistory.Latest.Annotations);
-					var firstEntry = new AnnotationHistory.Entry();
-					firstEntry.Annotations = annotations;
-					this.annotationHistory.Entries.Add(firstEntry);
+					var workingEntry = new AnnotationHistory.Entry();
+					workingEntry.Annotations = annotations;
+					this.annotationHistory.Entries.Add(workingEntry);
 					// 今見ているリストのインデックスを記録
 					this.annotationHistoryIndex = this.annotationHistory.Entries.Count - 1;
 				}
@@ -424,7 +424,7 @@ namespace CytoDetectViewer.ui.viewer
 
 		private string LoadAnnotationRevisedFile()
 		{
-			string strNewtime = string.Empty;
+			string lastEditLog = string.Empty;
 
 			// 読込先ファイル名を取得
 			string annotationFile = System.IO.Path.Combine(
@@ -449,7 +449,7 @@ namespace CytoDetectViewer.ui.viewer
 						// Only the last line is kept, which is the most recent revision.
 						while (editLog != null)
 						{
-							strNewtime = editLog;
+							lastEditLog = editLog;
 							editLog = sr.ReadLine();
 						}
 					}
@@ -462,9 +462,9 @@ namespace CytoDetectViewer.ui.viewer
 			}
 
 			// Returns the text before the first tab, which is the timestamp. An empty file leaves
-			// strNewtime empty and Split yields one empty item. A missing file, a read error and
+			// lastEditLog empty and Split yields one empty item. A missing file, a read error and
 			// an empty file therefore all give an empty string.
-			string[] items = strNewtime.Split('\t');
+			string[] items = lastEditLog.Split('\t');
 
 			return items[0];
 		}

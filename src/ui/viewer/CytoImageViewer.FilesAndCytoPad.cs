@@ -131,7 +131,7 @@ namespace CytoDetectViewer.ui.viewer
 		{
 			// True whenever the index is anywhere but the last entry, which is the working copy
 			// appended on load and after each save.
-			return annotationHistoryIndex != annotationHistory.Entries.Count - 1 ? true : false;
+			return annotationHistoryIndex != annotationHistory.Entries.Count - 1;
 		}
 
 		private void SetDialogPosition(Window dialog, Pin pin, Point pinPosition)
@@ -300,8 +300,7 @@ namespace CytoDetectViewer.ui.viewer
 				string annotationFile = System.IO.Path.Combine(
 					InputParameter.Header.BaseFolder,
 					InputParameter.Entries[InputParameter.Header.SelectedIndex].AnnotationPath);
-				var result = annotationSerializer.SaveToFile(annotationFile);
-				if (result)
+				if (annotationSerializer.SaveToFile(annotationFile))
 				{
 					// The "_new" file is created only after SaveToFile succeeded.
 					annotationSerializer.CreateFile(annotationFile + "_new");
@@ -367,9 +366,8 @@ namespace CytoDetectViewer.ui.viewer
 				}
 
 				// Countファイルに保存
-				var rootPath = string.Empty;
 				var annoInfo = InputParameter.Entries[InputParameter.Header.SelectedIndex];
-				rootPath = System.IO.Path.GetDirectoryName(System.IO.Path.Combine(InputParameter.Header.BaseFolder, annoInfo.AnnotationPath));
+				var rootPath = System.IO.Path.GetDirectoryName(System.IO.Path.Combine(InputParameter.Header.BaseFolder, annoInfo.AnnotationPath));
 				CountInfoSerializer serializer = new CountInfoSerializer();
 				// The count file goes into the directory that holds the annotation file. Its name
 				// is decided by CountInfoSerializer.

@@ -73,7 +73,7 @@ namespace CytoDetectViewer.ui.viewer
                 {
                     // Raising Click sends the skip through the handlers attached to
                     // nextCytoButton, so skipping follows the same path as pressing that button.
-                    nextCytoButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent));
+                    nextCytoButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
                 }
 
@@ -115,7 +115,7 @@ namespace CytoDetectViewer.ui.viewer
                 }
                 else
                 {
-                    nextCytoButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent));
+                    nextCytoButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
                 }
 
@@ -157,7 +157,7 @@ namespace CytoDetectViewer.ui.viewer
                 }
                 else
                 {
-                    nextCytoButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent));
+                    nextCytoButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
                 }
 
@@ -199,7 +199,7 @@ namespace CytoDetectViewer.ui.viewer
                 }
                 else
                 {
-                    nextCytoButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent));
+                    nextCytoButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
                 }
 
@@ -242,7 +242,7 @@ namespace CytoDetectViewer.ui.viewer
                 }
                 else
                 {
-                    nextCytoButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent));
+                    nextCytoButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
                 }
 
@@ -284,7 +284,7 @@ namespace CytoDetectViewer.ui.viewer
                 }
                 else
                 {
-                    nextCytoButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent));
+                    nextCytoButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
                 }
 

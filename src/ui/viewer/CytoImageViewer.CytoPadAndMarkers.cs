@@ -351,7 +351,7 @@ namespace CytoDetectViewer.ui.viewer
                         // The unshifted rectangle is drawn at mousePosition first, then the
                         // shifted marker is drawn with a white brush. Both sizes are fixed at 1.0.
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         // The tab is selected inside every matching branch and again after the
                         // chain.
                         offtargetTab.IsSelected = true;
@@ -366,7 +366,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -379,7 +379,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -392,7 +392,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -405,7 +405,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -418,7 +418,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -431,7 +431,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -444,7 +444,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -463,7 +463,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -476,7 +476,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -489,7 +489,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -502,7 +502,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -515,7 +515,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -528,7 +528,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -541,7 +541,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -554,7 +554,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -567,7 +567,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -580,7 +580,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -593,7 +593,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -606,7 +606,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -674,7 +674,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -687,7 +687,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -700,7 +700,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -713,7 +713,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -726,7 +726,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -739,7 +739,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -752,7 +752,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -765,7 +765,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -778,7 +778,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -791,7 +791,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -804,7 +804,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -817,7 +817,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -830,7 +830,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -843,7 +843,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -856,7 +856,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -869,7 +869,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -882,7 +882,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -895,7 +895,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -908,7 +908,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -921,7 +921,7 @@ namespace CytoDetectViewer.ui.viewer
                         double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, System.Windows.Media.Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }

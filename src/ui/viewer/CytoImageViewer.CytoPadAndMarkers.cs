@@ -615,7 +615,7 @@ namespace CytoDetectViewer.ui.viewer
 
                 // This is always true here because the flag is set at the top, so the tab is
                 // selected even when the list is empty or no branch matched.
-                if (btnPrev_WasClicked == true)
+                if (btnPrev_WasClicked)
                 {
                     offtargetTab.IsSelected = true;
 
@@ -929,7 +929,7 @@ namespace CytoDetectViewer.ui.viewer
 
                 // This is always true here because the flag is set at the top, so the tab is
                 // selected even when no row follows or no branch matched.
-                if (btnNext_WasClicked == true)
+                if (btnNext_WasClicked)
                 {
                     offtargetTab.IsSelected = true;
 

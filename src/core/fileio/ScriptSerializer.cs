@@ -35,13 +35,11 @@ namespace CytoDetectViewer.core.fileio
             // Double.Parse rejects, the error is logged, false is returned and the previous
             // ScriptData stays.
             bool sts = false;
-            StreamReader sr;
             ScriptData _data = new ScriptData();
-            ParameterData param = new ParameterData();
 
             try
             {
-                using (sr = new StreamReader(filePath, Encoding.UTF8))
+                using (StreamReader sr = new StreamReader(filePath, Encoding.UTF8))
                 {
                     while ((sr.EndOfStream) == false)
                     {
@@ -213,7 +211,7 @@ namespace CytoDetectViewer.core.fileio
                                 {
                                     paramData.No = ((char)noASCII).ToString();
 
-                                    double val = paramData.Value;
+                                    double val;
                                     // On a non-numeric value TryParse sets val to 0, and that 0 is
                                     // what gets stored.
                                     Double.TryParse(dataStr, out val);

@@ -239,7 +239,6 @@ namespace CytoDetectViewer.core.fileio
         {
             // Writes script.sh into the image directory in a fixed key order. File errors are not
             // caught here and reach the caller.
-            bool sts = false;
             string scriptFileName = imageTableData.DirectoryPath + SCRIPT_FILE_NAME;
 
             // File.Create creates or truncates the file. It is closed at once so the StreamWriter
@@ -402,9 +401,7 @@ namespace CytoDetectViewer.core.fileio
 
                    
             }
-            sts = true;
-
-            return sts;
+            return true;
         }
 
         /// <summary>

@@ -410,8 +410,7 @@ namespace CytoDetectViewer.core.fileio
         /// </summary>
         void WriteStringValue(StreamWriter sw, string key, string value )
         {
-            string outStr = key + @" <- " + @"""" + value + @"""";
-            sw.WriteLine(outStr);
+            sw.WriteLine(key + @" <- " + @"""" + value + @"""");
         }
 
         /// <summary>
@@ -419,8 +418,7 @@ namespace CytoDetectViewer.core.fileio
         /// </summary>
         void WriteIntValue(StreamWriter sw, string key, string value)
         {
-            string outStr = key + @" <- " + value;
-            sw.WriteLine(outStr);
+            sw.WriteLine(key + @" <- " + value);
         }
     }
 }

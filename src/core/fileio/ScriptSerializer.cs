@@ -34,7 +34,7 @@ namespace CytoDetectViewer.core.fileio
             // every line has been read. On any exception, such as a value that int.Parse or
             // Double.Parse rejects, the error is logged, false is returned and the previous
             // ScriptData stays.
-            bool sts = false;
+            bool loaded = false;
             ScriptData _data = new ScriptData();
 
             try
@@ -48,16 +48,16 @@ namespace CytoDetectViewer.core.fileio
                         // The spaces around the arrow are part of the separator, so "a<-b" does
                         // not match. Lines that do not split into exactly two parts are skipped,
                         // including blank lines and lines with a second " <- ".
-                        string[] separade = { " <- " };
-                        string[] splitStr = strLine.Split(separade, StringSplitOptions.None);
+                        string[] separators = { " <- " };
+                        string[] splitStr = strLine.Split(separators, StringSplitOptions.None);
 
                         if (splitStr.Length == 2)
                         {
                             // When the value holds a quote anywhere, its first and last characters
                             // are dropped, so a quoted HE becomes HE.
-                            bool isExistQuota = splitStr[1].Contains("\"");
+                            bool hasQuote = splitStr[1].Contains("\"");
                             string dataStr = splitStr[1];
-                            if (isExistQuota)
+                            if (hasQuote)
                             {
                                 dataStr = splitStr[1].Substring(1, splitStr[1].Length - 2);
                             }
@@ -204,12 +204,12 @@ namespace CytoDetectViewer.core.fileio
                             if (splitStr[0].StartsWith("param"))
                             {
                                 ParameterData paramData = new ParameterData();
-                                int noASCII = _data.ParameterList.Count + 60;
+                                int charCode = _data.ParameterList.Count + 60;
 
                                 // 122 is ASCII code for "z"
-                                if (noASCII < 122)
+                                if (charCode < 122)
                                 {
-                                    paramData.No = ((char)noASCII).ToString();
+                                    paramData.No = ((char)charCode).ToString();
 
                                     double val;
                                     // On a non-numeric value TryParse sets val to 0, and that 0 is
@@ -222,7 +222,7 @@ namespace CytoDetectViewer.core.fileio
                         }
                       
                     }
-                    sts = true;
+                    loaded = true;
 
                     ScriptData = _data;
                 }
@@ -231,7 +231,7 @@ namespace CytoDetectViewer.core.fileio
             {
                 Logger.Instance.Error(x.Message, x);
             }
-            return sts;
+            return loaded;
         }
 
         public bool Save(string analyzeFolderName, ImageTableData imageTableData, ModelParameter modelParameter , double cameraInfo, 

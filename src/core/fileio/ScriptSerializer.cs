@@ -264,20 +264,20 @@ namespace CytoDetectViewer.core.fileio
                     WriteStringValue(sw, "Input", imageTableData.FileName);
                     WriteStringValue(sw, "StainName", stainName);
                     WriteStringValue(sw, "OrganName", organName);
-                    // Numeric keys go through WriteIntValue, so they are written unquoted and the
+                    // Numeric keys go through WriteBareValue, so they are written unquoted and the
                     // script reads them as numbers rather than strings.
-                    WriteIntValue(sw, "um_per_100pixels", cameraInfo.ToString());
+                    WriteBareValue(sw, "um_per_100pixels", cameraInfo.ToString());
 
                     // The hist keys are omitted when empty; Load then leaves those ScriptData
                     // fields at their defaults.
                     if (!string.IsNullOrEmpty(modelParameter.HistSize))
                     {
-                        WriteIntValue(sw, "HistD_W_size", modelParameter.HistSize);
+                        WriteBareValue(sw, "HistD_W_size", modelParameter.HistSize);
                     }
 
                     if (!string.IsNullOrEmpty(modelParameter.HistInterval))
                     {
-                        WriteIntValue(sw, "HistD_W_interval", modelParameter.HistInterval);
+                        WriteBareValue(sw, "HistD_W_interval", modelParameter.HistInterval);
                     }
 
                     WriteStringValue(sw, "ModelName", modelParameter.ModelName);
@@ -296,9 +296,9 @@ namespace CytoDetectViewer.core.fileio
                     
                 
                    
-                    WriteIntValue(sw, "Trimming", modelParameter.TrimmingSelectIndex.ToString());
-                    WriteIntValue(sw, "Grid_interval", modelParameter.GridInterval);
-                    WriteIntValue(sw, "TargetCorrection", modelParameter.TargetCorrectionIndex.ToString());
+                    WriteBareValue(sw, "Trimming", modelParameter.TrimmingSelectIndex.ToString());
+                    WriteBareValue(sw, "Grid_interval", modelParameter.GridInterval);
+                    WriteBareValue(sw, "TargetCorrection", modelParameter.TargetCorrectionIndex.ToString());
 
                     // Marking lists the checked cell names in the form c("A","B"). It is 0 when
                     // the organ name is empty, the list is null, or nothing is checked.
@@ -337,7 +337,7 @@ namespace CytoDetectViewer.core.fileio
                         markingStr = markingStr.Substring(0, markingStr.Length - 1);
                         markingStr += ")";
                     }
-                    WriteIntValue(sw, "Marking", markingStr );
+                    WriteBareValue(sw, "Marking", markingStr );
 
 
                     string excludeStr = string.Empty;
@@ -374,17 +374,17 @@ namespace CytoDetectViewer.core.fileio
                         excludeStr = excludeStr.Substring(0, excludeStr.Length - 1);
                         excludeStr += ")";
                     }
-                    WriteIntValue(sw, "Exclude", excludeStr);
+                    WriteBareValue(sw, "Exclude", excludeStr);
 
-                    WriteIntValue(sw, "WSI_ViewMode", modelParameter.Wsi);
+                    WriteBareValue(sw, "WSI_ViewMode", modelParameter.Wsi);
 
-                    WriteIntValue(sw, "paramCutoff", modelParameter.ParamCutoff);
+                    WriteBareValue(sw, "paramCutoff", modelParameter.ParamCutoff);
 
                     // Each key is "param" plus No, so No "1" gives param1. No must therefore match
                     // the suffixes Load recognises.
                     foreach (ParameterData param in modelParameter.ParameterList)
                     {
-                        WriteIntValue(sw, "param" + param.No , param.Value.ToString());
+                        WriteBareValue(sw, "param" + param.No , param.Value.ToString());
                     }
 
 
@@ -416,7 +416,7 @@ namespace CytoDetectViewer.core.fileio
         /// <summary>
         /// The value is written bare, so it can be a number or an expression such as c("A").
         /// </summary>
-        void WriteIntValue(StreamWriter sw, string key, string value)
+        void WriteBareValue(StreamWriter sw, string key, string value)
         {
             sw.WriteLine(key + @" <- " + value);
         }

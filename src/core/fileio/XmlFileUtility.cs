@@ -60,7 +60,7 @@ namespace CytoDetectViewer.core.fileio
                 settingsWriter.NewLineHandling = NewLineHandling.Entitize;              // 改行コードはエンティティにして書き出し
                 settingsWriter.Indent = true;                                           // インデント設定　
                 settingsWriter.IndentChars = "  ";                                      // インデント文字（半角スペース2つ）
-                settingsWriter.Encoding = System.Text.Encoding.GetEncoding("Shift_JIS");
+                settingsWriter.Encoding = Encoding.GetEncoding("Shift_JIS");
                 
                 // 設定を使ってXML書き込み
                 using (XmlWriter writer = XmlWriter.Create(outputFilePath, settingsWriter))

@@ -50,12 +50,12 @@ namespace CytoDetectViewer.ui.dialog
         {
             string parameterString = parameter as string;
             if (parameterString == null)
-                return System.Windows.DependencyProperty.UnsetValue;
+                return DependencyProperty.UnsetValue;
 
             // Example: with parameter "B", value B gives true and value A gives false. A value
             // that is not a defined member gives UnsetValue.
             if (System.Enum.IsDefined(value.GetType(), value) == false)
-                return System.Windows.DependencyProperty.UnsetValue;
+                return DependencyProperty.UnsetValue;
 
             object parameterValue = System.Enum.Parse(value.GetType(), parameterString);
 
@@ -69,7 +69,7 @@ namespace CytoDetectViewer.ui.dialog
             // An unchecked control writes nothing back. Only the control being checked sets the
             // enum.
             if (parameterString == null || value.Equals(false))
-                return System.Windows.DependencyProperty.UnsetValue;
+                return DependencyProperty.UnsetValue;
 
             return System.Enum.Parse(targetType, parameterString);
         }

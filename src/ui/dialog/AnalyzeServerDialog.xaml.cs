@@ -59,7 +59,7 @@ namespace CytoDetectViewer.ui.dialog
             }
 
             analyzeServerData.ServerNum = cnt;
-            ((ObservableCollection<AnalyzeServerData>)IpTable.ItemsSource).Add(analyzeServerData);
+            list.Add(analyzeServerData);
         }
 
         /// <summary>

@@ -91,16 +91,16 @@ namespace CytoDetectViewer.ui.dialog
         /// </summary>
         private void SaveBtn_Click(object sender, RoutedEventArgs e)
         {
-            bool result = false;
+            bool hasErrors = false;
             foreach (CameraInfoData cameraInfoData in newCameraList)
             {
                 if (cameraInfoData.HasErrors)
                 {
-                    result = cameraInfoData.HasErrors;
+                    hasErrors = cameraInfoData.HasErrors;
                     break;
                 }
             }
-            if (result)
+            if (hasErrors)
             {
                 MessageBox.Show("入力項目にエラーがあるため、入力データは保存されません",
                     "エラー", MessageBoxButton.OK, MessageBoxImage.Error);

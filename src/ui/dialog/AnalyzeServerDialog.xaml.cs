@@ -23,12 +23,12 @@ namespace CytoDetectViewer.ui.dialog
             InitializeComponent();
             ObservableCollection<AnalyzeServerData> resultList = new ObservableCollection<AnalyzeServerData>(iniList.Select(x => new AnalyzeServerData(x)));
             IpTable.ItemsSource = resultList;
-            foreach (AnalyzeServerData tag in resultList)
+            foreach (AnalyzeServerData serverData in resultList)
             {
-                if (tag.Error)
+                if (serverData.Error)
                 {
-                    tag.Check = false;
-                    tag.Color = System.Windows.Media.Brushes.Red;
+                    serverData.Check = false;
+                    serverData.Color = System.Windows.Media.Brushes.Red;
                 }
             }
         }
@@ -41,24 +41,24 @@ namespace CytoDetectViewer.ui.dialog
         {
             AnalyzeServerData analyzeServerData = new AnalyzeServerData();
             ObservableCollection<AnalyzeServerData> list = (ObservableCollection<AnalyzeServerData>)IpTable.ItemsSource;
-            int cnt = 0;
-            foreach (AnalyzeServerData tag in list)
+            int serverNum = 0;
+            foreach (AnalyzeServerData serverData in list)
             {
-                if (cnt < tag.ServerNum)
+                if (serverNum < serverData.ServerNum)
                 {
-                    cnt = tag.ServerNum;
+                    serverNum = serverData.ServerNum;
                 }
             }
-            if (cnt < 1)
+            if (serverNum < 1)
             {
-                cnt = 1;
+                serverNum = 1;
             }
             else
             {
-                cnt++;
+                serverNum++;
             }
 
-            analyzeServerData.ServerNum = cnt;
+            analyzeServerData.ServerNum = serverNum;
             list.Add(analyzeServerData);
         }
 

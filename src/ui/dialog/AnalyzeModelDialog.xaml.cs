@@ -56,11 +56,11 @@ namespace CytoDetectViewer.ui.dialog
             if (analyzeModel != null)
             {
                 string stainName = analyzeModel.StainName;
-                foreach (AnalyzeModel analyzeModelTag in StainDataGrid.ItemsSource)
+                foreach (AnalyzeModel stainRow in StainDataGrid.ItemsSource)
                 {
-                    if (analyzeModelTag.StainName == stainName)
+                    if (stainRow.StainName == stainName)
                     {
-                        analyzeModelTag.StainCheck = true;
+                        stainRow.StainCheck = true;
                     }
                 }
             }
@@ -81,11 +81,11 @@ namespace CytoDetectViewer.ui.dialog
             if (analyzeModel != null)
             {
                 string organName = analyzeModel.OrganName;
-                foreach (AnalyzeModel analyzeModelTag in OrganDataGrid.ItemsSource)
+                foreach (AnalyzeModel organRow in OrganDataGrid.ItemsSource)
                 {
-                    if (analyzeModelTag.OrganName == organName)
+                    if (organRow.OrganName == organName)
                     {
-                        analyzeModelTag.OrganCheck = true;
+                        organRow.OrganCheck = true;
                     }
                 }
             }
@@ -101,11 +101,11 @@ namespace CytoDetectViewer.ui.dialog
             if (analyzeModel != null)
             {
                 string stainName = analyzeModel.StainName;
-                foreach (AnalyzeModel analyzeModelTag in changeList)
+                foreach (AnalyzeModel model in changeList)
                 {
-                    if (analyzeModelTag.OrganName == analyzeModel.OrganName && analyzeModelTag.StainName == stainName)
+                    if (model.OrganName == analyzeModel.OrganName && model.StainName == stainName)
                     {
-                        analyzeModelTag.IdeCheck = false;
+                        model.IdeCheck = false;
                     }
                 }
             }
@@ -125,12 +125,12 @@ namespace CytoDetectViewer.ui.dialog
             if (analyzeModel != null)
             {
                 string organName = analyzeModel.OrganName;
-                foreach (AnalyzeModel analyzeModelTag in changeList)
+                foreach (AnalyzeModel model in changeList)
                 {
-                    if (analyzeModelTag.OrganName == organName)
+                    if (model.OrganName == organName)
                     {
-                        analyzeModelTag.StainCheck = false;
-                        analyzeModelTag.IdeCheck = false;
+                        model.StainCheck = false;
+                        model.IdeCheck = false;
                     }
                 }
             }
@@ -151,11 +151,11 @@ namespace CytoDetectViewer.ui.dialog
             {
                 IdeDataGrid.ItemsSource = changeList.GetAnalyzeModelInOrganAndStain(organName, stainName);
 
-                foreach (AnalyzeModel analyzeModelTag in StainDataGrid.ItemsSource)
+                foreach (AnalyzeModel stainRow in StainDataGrid.ItemsSource)
                 {
-                    if (analyzeModelTag.StainName == stainName)
+                    if (stainRow.StainName == stainName)
                     {
-                        StainDataGrid.SelectedItem = analyzeModelTag;
+                        StainDataGrid.SelectedItem = stainRow;
                     }
                 }
             }

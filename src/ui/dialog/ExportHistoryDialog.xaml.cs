@@ -23,9 +23,9 @@ namespace CytoDetectViewer.ui.dialog
         {
 
             InitializeComponent();
-            IEnumerable< ExportHistoryData > tmpList= exportDataList.Reverse();
-            this.reverseList = tmpList.ToList();
-            this.ExportTable.ItemsSource = tmpList;
+            IEnumerable<ExportHistoryData> newestFirst = exportDataList.Reverse();
+            this.reverseList = newestFirst.ToList();
+            this.ExportTable.ItemsSource = newestFirst;
         }
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)

@@ -28,8 +28,8 @@ namespace CytoDetectViewer.ui.viewer
             set;
         }
 
-        private CytoDetectViewer.core.model.AnnotationHistory annotationHistory =
-            new CytoDetectViewer.core.model.AnnotationHistory();
+        private AnnotationHistory annotationHistory =
+            new AnnotationHistory();
         private List<Annotation> annotationCollection = new List<Annotation>();
         private ObservableCollection<Annotation> filteredCollection = new ObservableCollection<Annotation>();
         private List<Pin> pinCollection = new List<Pin>();
@@ -299,10 +299,10 @@ namespace CytoDetectViewer.ui.viewer
                 // Without a file, the history holds one entry that shares the same list instance
                 // as annotationCollection, so changes to that list are visible through the entry.
                 // The index then points at that entry (0).
-                this.annotationHistory = new CytoDetectViewer.core.model.AnnotationHistory();
+                this.annotationHistory = new AnnotationHistory();
                 {
-                    CytoDetectViewer.core.model.AnnotationHistory.Entry entry =
-                        new CytoDetectViewer.core.model.AnnotationHistory.Entry();
+                    AnnotationHistory.Entry entry =
+                        new AnnotationHistory.Entry();
                     entry.Annotations = this.annotationCollection;
 
                     this.annotationHistory.Entries.Add(entry);
@@ -331,13 +331,13 @@ namespace CytoDetectViewer.ui.viewer
         /// duplicate in the new list beyond the count in the old list gets flagged. The caller's
         /// old list is not changed, and this method only ever sets IsDirty, never clears it.
         /// </summary>
-        private void MarkAnnotationsDirty(List<CytoDetectViewer.core.model.Annotation> newAnnotations,
-            List<CytoDetectViewer.core.model.Annotation> oldAnnotations)
+        private void MarkAnnotationsDirty(List<Annotation> newAnnotations,
+            List<Annotation> oldAnnotations)
         {
-            List<CytoDetectViewer.core.model.Annotation> mutableOldAnnotations =
-                new List<CytoDetectViewer.core.model.Annotation>(oldAnnotations);
+            List<Annotation> mutableOldAnnotations =
+                new List<Annotation>(oldAnnotations);
             {
-                foreach (CytoDetectViewer.core.model.Annotation newAnnotation in newAnnotations)
+                foreach (Annotation newAnnotation in newAnnotations)
                 {
                     int index = mutableOldAnnotations.FindIndex(x =>
                     {

@@ -60,10 +60,6 @@ namespace CytoDetectViewer.ui.viewer
         /// </summary>
         private class PinSelection : List<Pin>
         {
-            public PinSelection()
-            {
-            }
-
             public void Select(Pin pin)
             {
                 // Any earlier selection is cleared, so afterwards exactly this pin is selected.

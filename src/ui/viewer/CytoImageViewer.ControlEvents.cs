@@ -49,7 +49,7 @@ namespace CytoDetectViewer.ui.viewer
                 var pins = new List<Pin>();
                 foreach (var annotation in annotationGrid.SelectedItems)
                 {
-                    var index = pinCollection.FindIndex((x) => (object)x.Annotation == annotation);
+                    var index = pinCollection.FindIndex((x) => x.Annotation == annotation);
                     if (index != -1)
                     {
                         pins.Add(pinCollection[index]);
@@ -317,7 +317,7 @@ namespace CytoDetectViewer.ui.viewer
                 var pins = new List<Pin>();
                 foreach (var annotation in annotationGrid.SelectedItems)
                 {
-                    var index = pinCollection.FindIndex((x) => (object)x.Annotation == annotation);
+                    var index = pinCollection.FindIndex((x) => x.Annotation == annotation);
                     if (index != -1)
                     {
                         pins.Add(pinCollection[index]);

@@ -653,24 +653,24 @@ namespace CytoDetectViewer.ui.viewer
             if (!IsHistoryBrowsing() && pinSelection.Count > 0)
             {
                 // The next pin is looked up before the selected pins are deleted.
-                var deletingLastPin = NextPin();
+                var pinToSelect = NextPin();
                 // A copy of the selection is passed, so the deletion works on a fixed list even if
                 // the selection changes during the delete.
                 DeletePin(new List<Pin>(pinSelection));
                 UpdateCommandUI();
 
-                if (deletingLastPin == null)
+                if (pinToSelect == null)
                 {
                     var pinList = SortedPinCollection();
                     if (pinList.Count > 0)
                     {
-                        deletingLastPin = pinList[pinList.Count - 1];
+                        pinToSelect = pinList[pinList.Count - 1];
                     }
                 }
 
-                if(deletingLastPin != null)
+                if(pinToSelect != null)
                 {
-                    SelectPin(deletingLastPin);
+                    SelectPin(pinToSelect);
                     UpdateCommandUI();
                 }
             }

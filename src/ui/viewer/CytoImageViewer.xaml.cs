@@ -499,11 +499,9 @@ namespace CytoDetectViewer.ui.viewer
                 // division by 8 or 4, so those radii can be fractional.
                 Resolution_umToPix = Math.Round(100 * (0.183/ pixel));
 
-                double ARG_BASE = (Math.PI / 4);
-
-                // Multiplying by 1 keeps arg at pi/4, where sine and cosine are both about 0.7071,
-                // so diagonal points have equal X and Y.
-                double arg = (ARG_BASE * 1);
+                // At pi/4, sine and cosine are both about 0.7071, so diagonal points have equal X
+                // and Y.
+                double arg = (Math.PI / 4);
 
                 double arg02 = (Math.PI / 6);
 

@@ -483,7 +483,7 @@ namespace CytoDetectViewer.ui.viewer
                 Double Resolution_umToPix = 0;
                 Double pixel = 0;
 
-                Double e = 0;
+                Double radius = 0;
 
                 if (InputParameter.Header.SelectedIndex < InputParameter.Entries.Count)
                 {
@@ -511,11 +511,11 @@ namespace CytoDetectViewer.ui.viewer
                     case "mini_deviation03":
                     case "mini_deviation05":
                     case "mini_deviation07":
-                        e = Resolution_umToPix / 8; //10/ 8 = 1.25
-                        // With Resolution_umToPix at 100, e is 12.5 and X and Y are both about
+                        radius = Resolution_umToPix / 8; //10/ 8 = 1.25
+                        // With Resolution_umToPix at 100, radius is 12.5 and X and Y are both about
                         // 8.84.
-                        outPoint.X = Math.Sin(arg) * e;
-                        outPoint.Y = Math.Cos(arg) * e;
+                        outPoint.X = Math.Sin(arg) * radius;
+                        outPoint.Y = Math.Cos(arg) * radius;
                         break;
                     case "mini_deviation00":
                     case "mini_deviation04":
@@ -541,21 +541,21 @@ namespace CytoDetectViewer.ui.viewer
                     case "off-target11":
                     case "off-target05":
                     case "off-target07":
-                        e = Resolution_umToPix / 4; //10 / 4 = 2.5
+                        radius = Resolution_umToPix / 4; //10 / 4 = 2.5
                         // sin(pi/6) is 0.5 and cos(pi/6) is about 0.866, so with
-                        // Resolution_umToPix at 100 (e is 25) this gives X 12.5 and Y about 21.65.
-                        outPoint.X = Math.Sin(arg02) * e;
-                        outPoint.Y = Math.Cos(arg02) * e;
+                        // Resolution_umToPix at 100 (radius is 25) this gives X 12.5 and Y about 21.65.
+                        outPoint.X = Math.Sin(arg02) * radius;
+                        outPoint.Y = Math.Cos(arg02) * radius;
                         break;
                     case "off-target10":
                     case "off-target02":
                     case "off-target04":
                     case "off-target08":
-                        e = Resolution_umToPix / 4; //10 / 4 = 2.5
+                        radius = Resolution_umToPix / 4; //10 / 4 = 2.5
                         // Sine and cosine are swapped relative to the case above, which gives X
-                        // about 21.65 and Y 12.5 for the same e.
-                        outPoint.X = Math.Cos(arg02) * e;
-                        outPoint.Y = Math.Sin(arg02) * e;
+                        // about 21.65 and Y 12.5 for the same radius.
+                        outPoint.X = Math.Cos(arg02) * radius;
+                        outPoint.Y = Math.Sin(arg02) * radius;
                         break;
                     default:
                         break;

@@ -15,12 +15,12 @@ namespace CytoDetectViewer.core.command
 		/**
 		 * This is a result option that merges all the results of all sub-commands into a single result.
 		 */
-		public const int MERGE_COMMAND_ALL = -2147483648;
+		public const int MERGE_COMMAND_ALL = int.MinValue;
 
 		/**
 		 * This is a result option that will always use the result of the last command in the compound.
 		 */
-		public const int LAST_COMMAND_ALL = 2147483647;
+		public const int LAST_COMMAND_ALL = int.MaxValue;
 
 		/**
 		 * This is a list of the commands that have been appended.

@@ -140,7 +140,7 @@ namespace CytoDetectViewer.core.command
          * This returns a shared empty list.
          * In clients should never attempt to modify it.
          */
-        public virtual List<object> getResult<Object>()
+        public virtual List<object> getResult<T>()
         {
             // Every command without its own result hands out this same static list.
             return EMPTY_LIST;
@@ -172,7 +172,7 @@ namespace CytoDetectViewer.core.command
          * This returns a shared empty list.
          * In clients should never attempt to modify it.
          */
-        public virtual List<object> getAffectedObjects<Object>()
+        public virtual List<object> getAffectedObjects<T>()
         {
             return EMPTY_LIST;
         }

@@ -307,7 +307,7 @@ namespace CytoDetectViewer.core.command
 		/**
 		 * This returns the result of the sub-command indicated by the current result index.
 		 */
-		public override List<object> getResult<Object>()
+		public override List<object> getResult<T>()
 		{
             // resultIndex selects what is returned: all results merged, the last sub-command's
             // result, or the result of the sub-command at that index. An index at or past the end
@@ -318,7 +318,7 @@ namespace CytoDetectViewer.core.command
 			}
 			else if (resultIndex == LAST_COMMAND_ALL)
 			{
-				return commandList[commandList.Count - 1].getResult<Object>();
+				return commandList[commandList.Count - 1].getResult<T>();
 			}
 			else if (resultIndex == MERGE_COMMAND_ALL)
 			{
@@ -326,7 +326,7 @@ namespace CytoDetectViewer.core.command
 			}
 			else if (resultIndex < commandList.Count)
 			{
-				return commandList[resultIndex].getResult<Object>();
+				return commandList[resultIndex].getResult<T>();
 			}
 			else
 			{
@@ -351,7 +351,7 @@ namespace CytoDetectViewer.core.command
 		/**
 		 * This returns the affected objects of the sub-command indicated by the current result index.
 		 */
-		public override List<object> getAffectedObjects<Object>()
+		public override List<object> getAffectedObjects<T>()
 		{
             if (commandList.Count == 0)
 			{
@@ -359,7 +359,7 @@ namespace CytoDetectViewer.core.command
 			}
 			else if (resultIndex == LAST_COMMAND_ALL)
 			{
-				return commandList[commandList.Count - 1].getAffectedObjects<Object>();
+				return commandList[commandList.Count - 1].getAffectedObjects<T>();
 			}
 			else if (resultIndex == MERGE_COMMAND_ALL)
 			{
@@ -367,7 +367,7 @@ namespace CytoDetectViewer.core.command
 			}
 			else if (resultIndex < commandList.Count)
 			{
-				return commandList[resultIndex].getAffectedObjects<Object>();
+				return commandList[resultIndex].getAffectedObjects<T>();
 			}
 			else
 			{

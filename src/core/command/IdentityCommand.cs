@@ -171,7 +171,7 @@ namespace CytoDetectViewer.core.command
 		/**
 		 * This returns the command result.
 		 */
-		public override List<object> getResult<Object>()
+		public override List<object> getResult<T>()
 		{
 			return result;
 		}

@@ -66,8 +66,7 @@ namespace CytoDetectViewer.core.command
                         //
                         for (int i = top + 1; i < commandList.Count; )
                         {
-                            var deletedCommand = commandList[i];
-                            deletedCommand.dispose();
+                            commandList[i].dispose();
                             commandList.RemoveAt(i);
                         }
             
@@ -194,8 +193,7 @@ namespace CytoDetectViewer.core.command
             // Removing from the front keeps index 0 in use until the list is empty.
             for (int i = 0; i < commandList.Count; )
             {
-                var command = commandList[i];
-                command.dispose();
+                commandList[i].dispose();
                 commandList.RemoveAt(i);
 
             }

@@ -67,10 +67,6 @@ namespace CytoDetectViewer.core.command
         */
         private class ChainedCompoundCommand : CompoundCommand
         {
-            public ChainedCompoundCommand()
-            {
-            }
-
             public override Command chain(Command c)
             {
                 append(c);

@@ -151,7 +151,6 @@ namespace CytoDetectViewer.ui.viewer
         {
             if (pins.Count > 0)
             {
-                Annotation before = (Annotation)pins[0].Annotation.Clone();
                 // The dialog is seeded from the first pin only. On OK, the one edited annotation
                 // is applied to every pin in the list.
                 var dialog = new PinEditDialog()
@@ -490,8 +489,6 @@ namespace CytoDetectViewer.ui.viewer
             Path shape = new Path();
             shape.Stroke = Brushes.Black;
             shape.StrokeThickness = thickness;
-            SolidColorBrush tran = new SolidColorBrush();
-            tran.Color = Color.FromArgb(127, Colors.Black.R, Colors.Black.G, Colors.Black.B);
             shape.Fill = color;
             Rect square;
             square = new Rect();
@@ -517,8 +514,7 @@ namespace CytoDetectViewer.ui.viewer
     // is out of range, text_context keeps whatever the last read left in it.
     if (InputParameter.Header.SelectedIndex < InputParameter.Entries.Count)
     {
-        var contents = File.ReadAllText(System.IO.Path.Combine(InputParameter.Header.BaseFolder, InputParameter.Entries[InputParameter.Header.SelectedIndex].directoryPath));
-        text_context = Convert.ToString(contents);
+        text_context = File.ReadAllText(System.IO.Path.Combine(InputParameter.Header.BaseFolder, InputParameter.Entries[InputParameter.Header.SelectedIndex].directoryPath));
     }
 
     double resolution = Convert.ToDouble(text_context);
@@ -532,8 +528,6 @@ namespace CytoDetectViewer.ui.viewer
     Path shape = new Path();
     shape.Stroke = Brushes.Black;//Linecolor
     shape.StrokeThickness = thickness;
-    SolidColorBrush tran = new SolidColorBrush();
-    tran.Color = Color.FromArgb(127, Colors.Black.R, Colors.Black.G, Colors.Black.B);
     shape.Fill = null;//inside
     Rect square;
     square = new Rect();

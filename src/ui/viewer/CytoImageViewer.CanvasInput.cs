@@ -24,7 +24,7 @@ namespace CytoDetectViewer.ui.viewer
 				// mode is read again below, so whatever mode that handler leaves decides the rest
 				// of this press. New mode is not left here because its pins are created on
 				// release.
-				if (Keyboard.Modifiers == ModifierKeys.None && sender is System.Windows.Controls.Canvas)
+				if (Keyboard.Modifiers == ModifierKeys.None && sender is Canvas)
 				{
 					if(editMode == EditMode.Edit)
 					{
@@ -71,9 +71,9 @@ namespace CytoDetectViewer.ui.viewer
 						}
 
 					}
-					else if (sender is System.Windows.Controls.Canvas)
+					else if (sender is Canvas)
 					{
-						System.Windows.Controls.Canvas canvas = sender as System.Windows.Controls.Canvas;
+						Canvas canvas = sender as Canvas;
 
 						if (e.ClickCount == 1)
 						{
@@ -114,9 +114,9 @@ namespace CytoDetectViewer.ui.viewer
                         e.Handled = true;
 
                     }
-                    else if(sender is System.Windows.Controls.Canvas)
+                    else if(sender is Canvas)
                     {
-                        System.Windows.Controls.Canvas canvas = sender as System.Windows.Controls.Canvas;
+                        Canvas canvas = sender as Canvas;
                         panEffector = new PanEffector(imageViewer, canvas);
                         panEffector.OnMouseButtonDown(e);
 
@@ -230,7 +230,7 @@ namespace CytoDetectViewer.ui.viewer
 					}
 
 				}
-				else if (sender is System.Windows.Controls.Canvas)
+				else if (sender is Canvas)
 				{
 					// 핀이 아니고 캔버스일 때 핀의 선택을 해제해 준다.
 					if (Keyboard.Modifiers != ModifierKeys.Shift && Keyboard.Modifiers != ModifierKeys.Control)
@@ -285,7 +285,7 @@ namespace CytoDetectViewer.ui.viewer
                     CreatePin(clicked);
                     e.Handled = true;
                 }
-                else if (sender is System.Windows.Controls.Canvas)
+                else if (sender is Canvas)
                 {
                     leftClickedPosition = e.GetPosition(imageCanvas);
                     UpdateCommandUI();

@@ -697,7 +697,7 @@ namespace CytoDetectViewer.ui.viewer
                 || x.value.Annotation.DisplayJudgement.Equals(off_target04) || x.value.Annotation.DisplayJudgement.Equals(off_target05)
                 || x.value.Annotation.DisplayJudgement.Equals(off_target06) || x.value.Annotation.DisplayJudgement.Equals(off_target07)
                 || x.value.Annotation.DisplayJudgement.Equals(off_target08) || x.value.Annotation.DisplayJudgement.Equals(off_target09)
-                || x.value.Annotation.DisplayJudgement.Equals(off_target10) || x.value.Annotation.DisplayJudgement.Equals(off_target10)
+                || x.value.Annotation.DisplayJudgement.Equals(off_target10)
                 || x.value.Annotation.DisplayJudgement.Equals(off_target11));
 
                 // When the lowest selected pin is first in sorted order, num is -1 and this
@@ -829,7 +829,7 @@ namespace CytoDetectViewer.ui.viewer
                 || x.value.Annotation.DisplayJudgement.Equals(off_target04) || x.value.Annotation.DisplayJudgement.Equals(off_target05)
                 || x.value.Annotation.DisplayJudgement.Equals(off_target06) || x.value.Annotation.DisplayJudgement.Equals(off_target07)
                 || x.value.Annotation.DisplayJudgement.Equals(off_target08) || x.value.Annotation.DisplayJudgement.Equals(off_target09)
-                || x.value.Annotation.DisplayJudgement.Equals(off_target10) || x.value.Annotation.DisplayJudgement.Equals(off_target10)
+                || x.value.Annotation.DisplayJudgement.Equals(off_target10)
                 || x.value.Annotation.DisplayJudgement.Equals(off_target11));
 
                 // A selected last pin makes nextIndex equal to Count, so nothing is returned.

@@ -684,10 +684,10 @@ namespace CytoDetectViewer.ui.viewer
                 // num last. LastOrDefault therefore yields the nearest match at or below num, or
                 // failing that the highest-index match above it, wrapping to the end. With 10 pins
                 // and num 4, matches at 2 and 8 give 2; a match only at 8 gives 8.
-                var onlyOneFindResult = this.SortedPinCollection().Select((value, off_target_value) => new
+                var onlyOneFindResult = this.SortedPinCollection().Select((value, index) => new
                 {
-                    value, off_target_value
-                }).OrderByDescending(z => z.off_target_value > num).LastOrDefault(x => x.value.Annotation.DisplayJudgement.Equals(off_target) 
+                    value, index
+                }).OrderByDescending(z => z.index > num).LastOrDefault(x => x.value.Annotation.DisplayJudgement.Equals(off_target) 
                 || x.value.Annotation.DisplayJudgement.Equals(mini_deviation00) || x.value.Annotation.DisplayJudgement.Equals(mini_deviation01)
                 || x.value.Annotation.DisplayJudgement.Equals(mini_deviation02) || x.value.Annotation.DisplayJudgement.Equals(mini_deviation03)
                 || x.value.Annotation.DisplayJudgement.Equals(mini_deviation04) || x.value.Annotation.DisplayJudgement.Equals(mini_deviation05)
@@ -706,7 +706,7 @@ namespace CytoDetectViewer.ui.viewer
                 {     
                     if (onlyOneFindResult != null)
                     {
-                        return this.SortedPinCollection()[onlyOneFindResult.off_target_value];
+                        return this.SortedPinCollection()[onlyOneFindResult.index];
                     }
                 }
             }
@@ -816,10 +816,10 @@ namespace CytoDetectViewer.ui.viewer
                 // Matches are searched from nextIndex upward only, with no wrap to the start. With
                 // 10 pins and nextIndex 4, matches at 2 and 8 give 8; a match only at 2 gives
                 // null.
-                var onlyOneFindResult = this.SortedPinCollection().Select((value, off_target_value) => new
+                var onlyOneFindResult = this.SortedPinCollection().Select((value, index) => new
                 {
-                    value, off_target_value
-                }).Where(z => z.off_target_value > nextIndex - 1).FirstOrDefault(x => x.value.Annotation.DisplayJudgement.Equals(off_target)
+                    value, index
+                }).Where(z => z.index > nextIndex - 1).FirstOrDefault(x => x.value.Annotation.DisplayJudgement.Equals(off_target)
                 || x.value.Annotation.DisplayJudgement.Equals(mini_deviation00) || x.value.Annotation.DisplayJudgement.Equals(mini_deviation01)
                 || x.value.Annotation.DisplayJudgement.Equals(mini_deviation02) || x.value.Annotation.DisplayJudgement.Equals(mini_deviation03)
                 || x.value.Annotation.DisplayJudgement.Equals(mini_deviation04) || x.value.Annotation.DisplayJudgement.Equals(mini_deviation05)
@@ -837,7 +837,7 @@ namespace CytoDetectViewer.ui.viewer
                 {
                     if (onlyOneFindResult != null)
                     {
-                        return this.SortedPinCollection()[onlyOneFindResult.off_target_value];
+                        return this.SortedPinCollection()[onlyOneFindResult.index];
                     }
                 }
             }

@@ -37,39 +37,39 @@ namespace CytoDetectViewer.ui.viewer
         /// <summary>
         /// ボタンに対する画素位置の取得
         /// </summary>
-        private Pin NextbuttonPin(string off_target, string mini_threshold00, string mini_threshold01, string mini_threshold02, string mini_threshold03, string mini_threshold04, string mini_threshold05, string mini_threshold06, string mini_threshold07, string off_target00, string off_target01, string off_target02, string off_target03, string off_target04, string off_target05, string off_target06, string off_target07, string off_target08, string off_target09, string off_target10, string off_target11)
+        private Pin NextbuttonPin(string off_target, string mini_deviation00, string mini_deviation01, string mini_deviation02, string mini_deviation03, string mini_deviation04, string mini_deviation05, string mini_deviation06, string mini_deviation07, string off_target00, string off_target01, string off_target02, string off_target03, string off_target04, string off_target05, string off_target06, string off_target07, string off_target08, string off_target09, string off_target10, string off_target11)
         {
             // Returns the first pin after the selection whose DisplayJudgement matches one of the
             // given names. Selected pins missing from the sorted list are ignored, and with
             // nothing selected the search starts at position 0.
-            List<Pin> pinCollectionlist = SortedPinCollection();
-            if (pinCollectionlist.Count > 0)
+            List<Pin> sorted = SortedPinCollection();
+            if (sorted.Count > 0)
             {
-                List<int> sortedOffTargetvalue = new List<int>();
+                List<int> indices = new List<int>();
                 foreach (Pin pin in pinSelection)
                 {
-                    int pinsel_point = pinCollectionlist.FindIndex(x => x == pin);
-                    if (pinsel_point != -1)
+                    int selectedIndex = sorted.FindIndex(x => x == pin);
+                    if (selectedIndex != -1)
                     {
-                        sortedOffTargetvalue.Add(pinsel_point);
+                        indices.Add(selectedIndex);
                     }
                 }
-                sortedOffTargetvalue.Sort();
-                int offTarget_point = 0;
-                for (int sot = 0; sot < sortedOffTargetvalue.Count; sot++)
+                indices.Sort();
+                int nextIndex = 0;
+                for (int i = 0; i < indices.Count; i++)
                 {
-                    if (sot < sortedOffTargetvalue.Count - 1)
+                    if (i < indices.Count - 1)
                     {
                         // Adjacent or repeated positions continue the run, and the first gap ends
                         // it. With selected positions 2, 3, 4 and 7 the search starts at 5, so pin
                         // 7 itself can still be returned.
-                        if (sortedOffTargetvalue[sot] + 1 >= sortedOffTargetvalue[sot + 1])    //例えば　、1個前のOff-targetの選択基点：n,1個後：n+1
+                        if (indices[i] + 1 >= indices[i + 1])    //例えば　、1個前のOff-targetの選択基点：n,1個後：n+1
                         {
                             continue;
                         }
                         else
                         {
-                            offTarget_point = sortedOffTargetvalue[sot] + 1;//ここで次へと進むべき写真のn番目の値を決める             
+                            nextIndex = indices[i] + 1;//ここで次へと進むべき写真のn番目の値を決める             
                             break;
                         }
                     }
@@ -77,23 +77,23 @@ namespace CytoDetectViewer.ui.viewer
                     {
                         // The run reaches the last selected position, so the search starts just
                         // after it.
-                        offTarget_point = sortedOffTargetvalue[sot] + 1;
+                        nextIndex = indices[i] + 1;
                         break;
                     }
                 }
 
-                // "index > offTarget_point - 1" means index >= offTarget_point. Names are compared
+                // "index > nextIndex - 1" means index >= nextIndex. Names are compared
                 // with string Equals, so the match is exact and case-sensitive.
-                var nextmage_point = (from value in pinCollectionlist.Select((value, off_target_value) => new { value, off_target_value }) where value.off_target_value > offTarget_point - 1 orderby value.off_target_value where value.value.Annotation.DisplayJudgement.Equals(off_target) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold00) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold01) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold02) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold03) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold04) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold05) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold06) || value.value.Annotation.DisplayJudgement.Equals(mini_threshold07) || value.value.Annotation.DisplayJudgement.Equals(off_target00) || value.value.Annotation.DisplayJudgement.Equals(off_target01) || value.value.Annotation.DisplayJudgement.Equals(off_target02) || value.value.Annotation.DisplayJudgement.Equals(off_target03) || value.value.Annotation.DisplayJudgement.Equals(off_target04) || value.value.Annotation.DisplayJudgement.Equals(off_target05) || value.value.Annotation.DisplayJudgement.Equals(off_target06) || value.value.Annotation.DisplayJudgement.Equals(off_target07) || value.value.Annotation.DisplayJudgement.Equals(off_target08) || value.value.Annotation.DisplayJudgement.Equals(off_target09) || value.value.Annotation.DisplayJudgement.Equals(off_target10) || value.value.Annotation.DisplayJudgement.Equals(off_target11) select value).FirstOrDefault();
+                var match = (from value in sorted.Select((value, index) => new { value, index }) where value.index > nextIndex - 1 orderby value.index where value.value.Annotation.DisplayJudgement.Equals(off_target) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation00) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation01) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation02) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation03) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation04) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation05) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation06) || value.value.Annotation.DisplayJudgement.Equals(mini_deviation07) || value.value.Annotation.DisplayJudgement.Equals(off_target00) || value.value.Annotation.DisplayJudgement.Equals(off_target01) || value.value.Annotation.DisplayJudgement.Equals(off_target02) || value.value.Annotation.DisplayJudgement.Equals(off_target03) || value.value.Annotation.DisplayJudgement.Equals(off_target04) || value.value.Annotation.DisplayJudgement.Equals(off_target05) || value.value.Annotation.DisplayJudgement.Equals(off_target06) || value.value.Annotation.DisplayJudgement.Equals(off_target07) || value.value.Annotation.DisplayJudgement.Equals(off_target08) || value.value.Annotation.DisplayJudgement.Equals(off_target09) || value.value.Annotation.DisplayJudgement.Equals(off_target10) || value.value.Annotation.DisplayJudgement.Equals(off_target11) select value).FirstOrDefault();
                 // When the selection ends at the last pin, the start equals Count and null is
                 // returned. The search never wraps round to the first pin.
-                if (offTarget_point >= 0 && offTarget_point < pinCollectionlist.Count)
+                if (nextIndex >= 0 && nextIndex < sorted.Count)
                 {
-                    if (nextmage_point is null)
+                    if (match is null)
                     {
                         return null;
                     }
-                    return pinCollectionlist[nextmage_point.off_target_value];
+                    return sorted[match.index];
                 }
             }
             return null;

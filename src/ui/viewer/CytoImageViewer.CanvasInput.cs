@@ -161,12 +161,12 @@ namespace CytoDetectViewer.ui.viewer
 				{
 					var target = moveTracker.Target;
 
-					var tmpName = target.Annotation.LastPerson; //이동하기 전에 있는 APerson
+					var previousPerson = target.Annotation.LastPerson; //이동하기 전에 있는 APerson
 					target.Annotation.LastPerson = GetEditorName(); //APerson을 넣어주고
 
 					// The annotation already names the current editor when the command runs. The
 					// previous name and old position go in alongside the new ones.
-					this.commandStack.execute(new MovePinCommand(target, moveTracker.NewPosition, moveTracker.OldPosition, target.Annotation.LastPerson, tmpName));
+					this.commandStack.execute(new MovePinCommand(target, moveTracker.NewPosition, moveTracker.OldPosition, target.Annotation.LastPerson, previousPerson));
 				}
 
 				// The tracker is dropped on every release, whether or not the pin moved.

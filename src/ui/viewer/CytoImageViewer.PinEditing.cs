@@ -482,9 +482,9 @@ namespace CytoDetectViewer.ui.viewer
         /// <summary>
         /// 四角形オフセットの描画
         /// </summary>
-        private Path DrawOffSet(Canvas canvas, double x, double y2, double thickness, Brush color)
+        private Path DrawOffSet(Canvas canvas, double x, double y, double thickness, Brush color)
         {
-            // Draws a 6 by 6 square with its top-left corner at (x, y2), outlined in black and
+            // Draws a 6 by 6 square with its top-left corner at (x, y), outlined in black and
             // filled with the given brush.
             Path shape = new Path();
             shape.Stroke = Brushes.Black;
@@ -493,7 +493,7 @@ namespace CytoDetectViewer.ui.viewer
             Rect square;
             square = new Rect();
             square.X = x;
-            square.Y = y2;
+            square.Y = y;
             square.Width = 6;
             square.Height = 6;
             RectangleGeometry rec = new RectangleGeometry();
@@ -508,7 +508,7 @@ namespace CytoDetectViewer.ui.viewer
         /// <summary>
         /// 四角形の描画
         /// </summary>
-        private Path DrawRectangle(Canvas canvas, double x, double y2, double thickness)
+        private Path DrawRectangle(Canvas canvas, double x, double y, double thickness)
 {
     // The resolution is read from the selected entry's file on every call. When the selected index
     // is out of range, text_context keeps whatever the last read left in it.
@@ -521,20 +521,20 @@ namespace CytoDetectViewer.ui.viewer
     
     // The side length comes from the resolution read above and is rounded to a whole number. For
     // example, a resolution of 0.5 gives 100 * 0.366 = 36.6, which rounds to 37.
-    double eps = Math.Round(100 * (0.183 / resolution));    // ← Define one side of a square. obtain values eg,10mm,20mm 
+    double side = Math.Round(100 * (0.183 / resolution));    // ← Define one side of a square. obtain values eg,10mm,20mm 
     // Math.Round rounds halves to even, so a side of 37 gives a half of 18, not 19, and the square
     // then sits one unit off centre. An even side such as 10 gives exactly 5.
-    double square_x = Math.Round(eps / 2);          // ← Half the length of one side
+    double halfSide = Math.Round(side / 2);          // ← Half the length of one side
     Path shape = new Path();
     shape.Stroke = Brushes.Black;//Linecolor
     shape.StrokeThickness = thickness;
     shape.Fill = null;//inside
     Rect square;
     square = new Rect();
-    square.X = x - square_x;
-    square.Y = y2 - square_x;
-    square.Width = eps;
-    square.Height = eps;
+    square.X = x - halfSide;
+    square.Y = y - halfSide;
+    square.Width = side;
+    square.Height = side;
     RectangleGeometry rec = new RectangleGeometry();
     rec.Rect = square;
     GeometryGroup geometryGroup = new GeometryGroup();

@@ -684,7 +684,7 @@ namespace CytoDetectViewer.ui.viewer
                 // num last. LastOrDefault therefore yields the nearest match at or below num, or
                 // failing that the highest-index match above it, wrapping to the end. With 10 pins
                 // and num 4, matches at 2 and 8 give 2; a match only at 8 gives 8.
-                var onlyOneFindResult = this.SortedPinCollection().Select((value, index) => new
+                var match = this.SortedPinCollection().Select((value, index) => new
                 {
                     value, index
                 }).OrderByDescending(z => z.index > num).LastOrDefault(x => x.value.Annotation.DisplayJudgement.Equals(off_target) 
@@ -704,9 +704,9 @@ namespace CytoDetectViewer.ui.viewer
                 // returns null even though the wrap above found a match.
                 if (num >= 0 && num < this.SortedPinCollection().Count)
                 {     
-                    if (onlyOneFindResult != null)
+                    if (match != null)
                     {
-                        return this.SortedPinCollection()[onlyOneFindResult.index];
+                        return this.SortedPinCollection()[match.index];
                     }
                 }
             }
@@ -816,7 +816,7 @@ namespace CytoDetectViewer.ui.viewer
                 // Matches are searched from nextIndex upward only, with no wrap to the start. With
                 // 10 pins and nextIndex 4, matches at 2 and 8 give 8; a match only at 2 gives
                 // null.
-                var onlyOneFindResult = this.SortedPinCollection().Select((value, index) => new
+                var match = this.SortedPinCollection().Select((value, index) => new
                 {
                     value, index
                 }).Where(z => z.index > nextIndex - 1).FirstOrDefault(x => x.value.Annotation.DisplayJudgement.Equals(off_target)
@@ -835,9 +835,9 @@ namespace CytoDetectViewer.ui.viewer
                 // A selected last pin makes nextIndex equal to Count, so nothing is returned.
                 if (nextIndex >= 0 && nextIndex < this.SortedPinCollection().Count)
                 {
-                    if (onlyOneFindResult != null)
+                    if (match != null)
                     {
-                        return this.SortedPinCollection()[onlyOneFindResult.index];
+                        return this.SortedPinCollection()[match.index];
                     }
                 }
             }

@@ -620,11 +620,11 @@ namespace CytoDetectViewer.ui.viewer
         /// </summary>
         private void UpdateCommandUI()
         {
-            bool histroyIsBrowsing = IsHistoryBrowsing();
+            bool historyIsBrowsing = IsHistoryBrowsing();
 
-            editButton.IsEnabled = (pinCollection.Count > 0) && (!histroyIsBrowsing);
-            newButton.IsEnabled = !histroyIsBrowsing;
-            deleteButton.IsEnabled = (pinCollection.Count > 0) && (!histroyIsBrowsing);
+            editButton.IsEnabled = (pinCollection.Count > 0) && (!historyIsBrowsing);
+            newButton.IsEnabled = !historyIsBrowsing;
+            deleteButton.IsEnabled = (pinCollection.Count > 0) && (!historyIsBrowsing);
             // A toggle that becomes disabled is also unchecked, so no mode stays active while its
             // button cannot be used.
             if (!editButton.IsEnabled) editButton.IsChecked = false;
@@ -638,11 +638,11 @@ namespace CytoDetectViewer.ui.viewer
                 (InputParameter.Entries.Count > 1) && (InputParameter.Header.SelectedIndex < InputParameter.Entries.Count - 1);
             foreach (Button judgeCyto in judgeCytoStack.Children)
             {
-                judgeCyto.IsEnabled = (pinSelection.Count > 0) && (!histroyIsBrowsing);
+                judgeCyto.IsEnabled = (pinSelection.Count > 0) && (!historyIsBrowsing);
             }
             foreach (Button judgeCyto in judgeCytoKeyStack.Children)
             {
-                judgeCyto.IsEnabled = (pinSelection.Count > 0) && (!histroyIsBrowsing);
+                judgeCyto.IsEnabled = (pinSelection.Count > 0) && (!historyIsBrowsing);
             }
             acceptButton.IsEnabled = commandStack.isSaveNeeded();
 

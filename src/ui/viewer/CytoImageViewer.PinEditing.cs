@@ -494,8 +494,8 @@ namespace CytoDetectViewer.ui.viewer
             square = new Rect();
             square.X = x;
             square.Y = y;
-            square.Width = 6;
-            square.Height = 6;
+            square.Width = TM_SIZE;
+            square.Height = TM_SIZE;
             RectangleGeometry rec = new RectangleGeometry();
             rec.Rect = square;//範囲Rectangle
             GeometryGroup geometryGroup = new GeometryGroup();

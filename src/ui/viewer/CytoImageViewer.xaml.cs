@@ -75,6 +75,8 @@ namespace CytoDetectViewer.ui.viewer
         private bool btnNext_WasClicked;
         private bool btnPrev_WasClicked;
 
+        private const int TM_SIZE = 6;
+
         private string miniDeviation00 = "mini_deviation00";
         private string miniDeviation01 = "mini_deviation01";
         private string miniDeviation02 = "mini_deviation02";

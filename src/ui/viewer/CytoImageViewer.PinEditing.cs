@@ -511,13 +511,13 @@ namespace CytoDetectViewer.ui.viewer
         private Path DrawRectangle(Canvas canvas, double x, double y, double thickness)
 {
     // The resolution is read from the selected entry's file on every call. When the selected index
-    // is out of range, text_context keeps whatever the last read left in it.
+    // is out of range, resolutionText keeps whatever the last read left in it.
     if (InputParameter.Header.SelectedIndex < InputParameter.Entries.Count)
     {
-        text_context = File.ReadAllText(System.IO.Path.Combine(InputParameter.Header.BaseFolder, InputParameter.Entries[InputParameter.Header.SelectedIndex].directoryPath));
+        resolutionText = File.ReadAllText(System.IO.Path.Combine(InputParameter.Header.BaseFolder, InputParameter.Entries[InputParameter.Header.SelectedIndex].directoryPath));
     }
 
-    double resolution = Convert.ToDouble(text_context);
+    double resolution = Convert.ToDouble(resolutionText);
     
     // The side length comes from the resolution read above and is rounded to a whole number. For
     // example, a resolution of 0.5 gives 100 * 0.366 = 36.6, which rounds to 37.

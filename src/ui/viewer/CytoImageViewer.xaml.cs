@@ -355,7 +355,7 @@ namespace CytoDetectViewer.ui.viewer
             }
         }
 
-        private string text_context;
+        private string resolutionText;
 
         private void SaveWindowPlacement()
         {

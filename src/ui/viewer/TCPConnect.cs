@@ -47,12 +47,9 @@ namespace CytoDetectViewer.ui.viewer
                     tcp = null;
                 }
 
-                string ip = ipAddress;
-                int port = portNum;
-
                 tcp = new TcpClient();
                 _connect.Reset();
-                tcp.BeginConnect(ip, port, ConnectCallback, tcp);
+                tcp.BeginConnect(ipAddress, portNum, ConnectCallback, tcp);
 
                 Logger.Instance.Info("UseServerIP" + ipAddress);
 
@@ -118,11 +115,9 @@ namespace CytoDetectViewer.ui.viewer
                 else
                     AddMessage(ref sendMessageText, modelParameter.MeanImageFileName, 1);
 
-                int iLuneTemp = modelParameter.TrimmingSelectIndex;
-                AddMessage(ref sendMessageText, iLuneTemp.ToString(), 1);              //領域指定//LUNGINと同一
+                AddMessage(ref sendMessageText, modelParameter.TrimmingSelectIndex.ToString(), 1);              //領域指定//LUNGINと同一
                 AddMessage(ref sendMessageText, modelParameter.GridInterval, 1);                    //タイルのグリッド//LUNGINと同一 切り出し画像のサイズ
-                iLuneTemp = modelParameter.TargetCorrectionIndex;
-                AddMessage(ref sendMessageText, iLuneTemp.ToString(), 1);              //対象亜型
+                AddMessage(ref sendMessageText, modelParameter.TargetCorrectionIndex.ToString(), 1);              //対象亜型
 
                 string sTempTag = String.Empty;
                 int iTempCnt = 0;
@@ -280,7 +275,6 @@ namespace CytoDetectViewer.ui.viewer
             {
                 string str = string.Empty;
                 bool Receivedata = false;
-                Encoding enc = Encoding.UTF8;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 byte[] byteBufffer = new byte[256];
                 int bytes = 0;
@@ -334,10 +328,6 @@ namespace CytoDetectViewer.ui.viewer
                         }
                     }
                 } while (ns.DataAvailable || Receivedata == false);
-
-                //byte型配列から変換
-                String sss = enc.GetString(ms.GetBuffer(), 0, (int)ms.Length);
-
             }
             catch (Exception ex)
             {

@@ -13,7 +13,7 @@ namespace CytoDetectViewer.ui.viewer
     /// Adds one pin and its annotation to the shared pin, annotation and filtered lists, and can
     /// undo the add.
     /// </summary>
-    public class AddPinCommand : CytoDetectViewer.core.command.AbstractCommand
+    public class AddPinCommand : AbstractCommand
     {
         Pin pin;
         List<Pin> pinCollection;
@@ -79,7 +79,7 @@ namespace CytoDetectViewer.ui.viewer
     /// <summary>
     /// Builds one AddPinCommand per pin, all sharing the same lists.
     /// </summary>
-    public class AddPinsCommand : CytoDetectViewer.core.command.CompoundCommand
+    public class AddPinsCommand : CompoundCommand
     {
         public AddPinsCommand(List<Pin> pins, List<Pin> pinCollection, List<Annotation> annotationCollection, Collection<Annotation> filteredCollection)
         {

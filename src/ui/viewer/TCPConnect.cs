@@ -65,7 +65,7 @@ namespace CytoDetectViewer.ui.viewer
                 else
                 {
                     // 接続エラーが出ないことが確認できたら、Streamを取り直す？
-                    System.Threading.Thread.Sleep(1000);
+                    Thread.Sleep(1000);
                     ns = tcp.GetStream();
                     ns.ReadTimeout = timeout;
                     ns.WriteTimeout = timeout;
@@ -85,7 +85,7 @@ namespace CytoDetectViewer.ui.viewer
         }
 
         //通信
-        public bool SendMessage(string analyzeFolderName, CytoDetectViewer.core.model.ImageTableData imageTableData, CytoDetectViewer.core.model.ModelParameter modelParameter, double cameraInfo, string organName, string stainName)
+        public bool SendMessage(string analyzeFolderName, ImageTableData imageTableData, ModelParameter modelParameter, double cameraInfo, string organName, string stainName)
         {
             bool bRet = false;
 
@@ -290,7 +290,7 @@ namespace CytoDetectViewer.ui.viewer
                         ret = ReceiveMessage.NONE;
                         if (byteBufffer.Length > 1)
                         {
-                            str = System.Text.Encoding.ASCII.GetString(byteBufffer);
+                            str = Encoding.ASCII.GetString(byteBufffer);
                         }
                         Logger.Instance.Warn("受信タイムアウト:");
                         Logger.Instance.Info("Text:" + str);
@@ -306,7 +306,7 @@ namespace CytoDetectViewer.ui.viewer
 
                         if (byteBufffer.Length > 1)
                         {
-                            str = System.Text.Encoding.ASCII.GetString(byteBufffer);
+                            str = Encoding.ASCII.GetString(byteBufffer);
                             // Only the start of the latest read chunk is matched. If several
                             // chunks arrive in one call, the last one that starts with a known
                             // word sets the result.

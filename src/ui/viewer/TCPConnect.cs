@@ -91,7 +91,6 @@ namespace CytoDetectViewer.ui.viewer
 
             try
             {
-                bRet = false;
                 // The path has the form "/<analyzeFolderName>/<last folder of DirectoryName>/",
                 // and the next three fields all carry this same value.
                 string basePathText = @"/" + analyzeFolderName + "/" + System.IO.Path.GetFileName(imageTableData.DirectoryName) + "/";

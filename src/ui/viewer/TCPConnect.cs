@@ -37,7 +37,7 @@ namespace CytoDetectViewer.ui.viewer
         public bool ConnectSocket(string ipAddress, int portNum, int timeout)
         {
 
-            bool bRet = false;
+            bool connected = false;
 
             try
             {
@@ -69,7 +69,7 @@ namespace CytoDetectViewer.ui.viewer
                     ns = tcp.GetStream();
                     ns.ReadTimeout = timeout;
                     ns.WriteTimeout = timeout;
-                    bRet = true;
+                    connected = true;
                 }
 
             }
@@ -81,13 +81,13 @@ namespace CytoDetectViewer.ui.viewer
                 tcp = null;
             }
 
-            return bRet;
+            return connected;
         }
 
         //通信
         public bool SendMessage(string analyzeFolderName, ImageTableData imageTableData, ModelParameter modelParameter, double cameraInfo, string organName, string stainName)
         {
-            bool bRet = false;
+            bool sent = false;
 
             try
             {
@@ -230,19 +230,19 @@ namespace CytoDetectViewer.ui.viewer
                 // The message ends with a separator, and then CRLF is added as the line end. The
                 // whole message is sent as one UTF-8 write.
                 sendMessageText += "|";
-                bRet = true;
+                sent = true;
 
                 byte[] sendMessage = Encoding.UTF8.GetBytes(sendMessageText + "\r\n");
                 ns.Write(sendMessage, 0, sendMessage.Length);
             }
             catch (Exception ex)
             {
-                // This also covers a failed write after bRet was set to true, and ns being unset
+                // This also covers a failed write after sent was set to true, and ns being unset
                 // when no connection was made.
-                bRet = false;
+                sent = false;
                 Logger.Instance.Error(ex.Message, ex);
             }
-            return bRet;
+            return sent;
         }
 
         /// <summary>

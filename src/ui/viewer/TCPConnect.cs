@@ -118,7 +118,7 @@ namespace CytoDetectViewer.ui.viewer
                 AddMessage(ref sendMessageText, modelParameter.GridInterval, 1);                    //タイルのグリッド//LUNGINと同一 切り出し画像のサイズ
                 AddMessage(ref sendMessageText, modelParameter.TargetCorrectionIndex.ToString(), 1);              //対象亜型
 
-                string sTempTag = String.Empty;
+                string cellListText = String.Empty;
                 int iTempCnt = 0;
                 ObservableCollection<CheckCellData> pTempList = new ObservableCollection<CheckCellData>();
                 if (!String.IsNullOrEmpty(organName))
@@ -139,28 +139,28 @@ namespace CytoDetectViewer.ui.viewer
                 // c().
                 if (iTempCnt == 0)
                 {
-                    sTempTag = "0";
+                    cellListText = "0";
                 }
                 else
                 {
                     // Checked cells are sent as c("A","B"). Substring drops the comma after the
                     // last name.
-                    sTempTag = "c(";
+                    cellListText = "c(";
                     foreach (CheckCellData cgData in pTempList)
                     {
                         if (cgData.Check)
                         {
-                            sTempTag += "\"" + cgData.CellName + "\",";
+                            cellListText += "\"" + cgData.CellName + "\",";
                         }
                     }
-                    sTempTag = sTempTag.Substring(0, sTempTag.Length - 1);
-                    sTempTag += ")";
+                    cellListText = cellListText.Substring(0, cellListText.Length - 1);
+                    cellListText += ")";
                 }
-                AddMessage(ref sendMessageText, sTempTag, 1);                                            //異常判定対象細胞//LUNGINと同一
+                AddMessage(ref sendMessageText, cellListText, 1);                                            //異常判定対象細胞//LUNGINと同一
 
 
 
-                sTempTag = string.Empty;
+                cellListText = string.Empty;
                 iTempCnt = 0;
                 pTempList = new ObservableCollection<CheckCellData>();
                 if (!String.IsNullOrEmpty(organName))
@@ -179,22 +179,22 @@ namespace CytoDetectViewer.ui.viewer
                 }
                 if (iTempCnt == 0)
                 {
-                    sTempTag = "0";
+                    cellListText = "0";
                 }
                 else
                 {
-                    sTempTag = "c(";
+                    cellListText = "c(";
                     foreach (CheckCellData cgData in pTempList)
                     {
                         if (cgData.Check)
                         {
-                            sTempTag += "\"" + cgData.CellName + "\",";
+                            cellListText += "\"" + cgData.CellName + "\",";
                         }
                     }
-                    sTempTag = sTempTag.Substring(0, sTempTag.Length - 1);
-                    sTempTag += ")";
+                    cellListText = cellListText.Substring(0, cellListText.Length - 1);
+                    cellListText += ")";
                 }
-                AddMessage(ref sendMessageText, sTempTag, 1);                                            //除外細胞//LUNGINと同一
+                AddMessage(ref sendMessageText, cellListText, 1);                                            //除外細胞//LUNGINと同一
 
                 AddMessage(ref sendMessageText, modelParameter.Wsi, 1);            //標本サイズ//LUNGINと同一
                 // The cutoff comes after four empty fields.

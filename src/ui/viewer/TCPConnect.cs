@@ -199,32 +199,32 @@ namespace CytoDetectViewer.ui.viewer
                 AddMessage(ref sendMessageText, modelParameter.Wsi, 1);            //標本サイズ//LUNGINと同一
                 // The cutoff comes after four empty fields.
                 AddMessage(ref sendMessageText, modelParameter.ParamCutoff, 5);
-                int iTempNum = 0;
-                char cTempCnt = '0';
+                int vacantNum = 0;
+                char previousNo = '0';
                 // Each parameter's No is one character and its place in the message is its
                 // distance from the previous No. For example, Nos '1' then '3' give "|v1||v3",
                 // which leaves field 2 empty. Entries whose No is longer than one character are
                 // skipped.
                 foreach (ParameterData data in modelParameter.ParameterList)
                 {
-                    char[] cWkChr = data.No.ToCharArray();
-                    if (cWkChr.Length == 1)
+                    char[] noChars = data.No.ToCharArray();
+                    if (noChars.Length == 1)
                     {
                         // At the first letter after the digits, the remaining digit slots up to
                         // '9' are padded with empty fields. For example, a last digit of '7' adds
                         // "||" for fields 8 and 9. Setting '@', the character just before 'A',
                         // then makes 'A' land one field later.
-                        if (cTempCnt < 'A' && 'A' <= cWkChr[0])
+                        if (previousNo < 'A' && 'A' <= noChars[0])
                         {
-                            iTempNum = '9' - cTempCnt;
-                            AddMessage(ref sendMessageText, string.Empty, iTempNum);
-                            cTempCnt = '@';
+                            vacantNum = '9' - previousNo;
+                            AddMessage(ref sendMessageText, string.Empty, vacantNum);
+                            previousNo = '@';
                         }
                         // A No equal to or below the previous one gives a gap of zero or less, so
                         // no separator is added and its value runs into the previous field.
-                        iTempNum = (int)(cWkChr[0] - cTempCnt);
-                        AddMessage(ref sendMessageText, data.Value.ToString(), iTempNum);
-                        cTempCnt = cWkChr[0];
+                        vacantNum = (int)(noChars[0] - previousNo);
+                        AddMessage(ref sendMessageText, data.Value.ToString(), vacantNum);
+                        previousNo = noChars[0];
                     }
                 }
                 // The message ends with a separator, and then CRLF is added as the line end. The

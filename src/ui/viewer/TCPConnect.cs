@@ -222,7 +222,7 @@ namespace CytoDetectViewer.ui.viewer
                         }
                         // A No equal to or below the previous one gives a gap of zero or less, so
                         // no separator is added and its value runs into the previous field.
-                        vacantNum = (int)(noChars[0] - previousNo);
+                        vacantNum = noChars[0] - previousNo;
                         AddMessage(ref sendMessageText, data.Value.ToString(), vacantNum);
                         previousNo = noChars[0];
                     }

@@ -275,7 +275,7 @@ namespace CytoDetectViewer.ui.viewer
                 string str = string.Empty;
                 bool Receivedata = false;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
-                byte[] byteBufffer = new byte[256];
+                byte[] buffer = new byte[256];
                 int bytes = 0;
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
@@ -287,9 +287,9 @@ namespace CytoDetectViewer.ui.viewer
                     if (sw.Elapsed.TotalMilliseconds > readTimeout)
                     {
                         ret = ReceiveMessage.NONE;
-                        if (byteBufffer.Length > 1)
+                        if (buffer.Length > 1)
                         {
-                            str = Encoding.ASCII.GetString(byteBufffer);
+                            str = Encoding.ASCII.GetString(buffer);
                         }
                         Logger.Instance.Warn("受信タイムアウト:");
                         Logger.Instance.Info("Text:" + str);
@@ -299,13 +299,13 @@ namespace CytoDetectViewer.ui.viewer
                     //受信データがあるか確認
                     if (ns.DataAvailable)
                     {
-                        bytes = ns.Read(byteBufffer, 0, byteBufffer.Length);
+                        bytes = ns.Read(buffer, 0, buffer.Length);
                         if (ms.CanRead)
-                            ms.Write(byteBufffer, 0, bytes);
+                            ms.Write(buffer, 0, bytes);
 
-                        if (byteBufffer.Length > 1)
+                        if (buffer.Length > 1)
                         {
-                            str = Encoding.ASCII.GetString(byteBufffer);
+                            str = Encoding.ASCII.GetString(buffer);
                             // Only the start of the latest read chunk is matched. If several
                             // chunks arrive in one call, the last one that starts with a known
                             // word sets the result.

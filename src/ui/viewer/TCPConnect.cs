@@ -274,9 +274,7 @@ namespace CytoDetectViewer.ui.viewer
             {
                 string str = string.Empty;
                 bool Receivedata = false;
-                System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 byte[] buffer = new byte[256];
-                int bytes = 0;
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
                 // This polls without sleeping. It stops once a known reply has been read and no
@@ -299,9 +297,7 @@ namespace CytoDetectViewer.ui.viewer
                     //受信データがあるか確認
                     if (ns.DataAvailable)
                     {
-                        bytes = ns.Read(buffer, 0, buffer.Length);
-                        if (ms.CanRead)
-                            ms.Write(buffer, 0, bytes);
+                        ns.Read(buffer, 0, buffer.Length);
 
                         if (buffer.Length > 1)
                         {

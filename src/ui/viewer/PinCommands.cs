@@ -70,7 +70,7 @@ namespace CytoDetectViewer.ui.viewer
             execute();
         }
 
-        public override List<object> getResult<Object>()
+        public override List<object> getResult<T>()
         {
 
             return resultantObjects;
@@ -146,7 +146,7 @@ namespace CytoDetectViewer.ui.viewer
             execute();
         }
 
-        public override List<object> getResult<Object>()
+        public override List<object> getResult<T>()
         {
             return resultantObjects;
         }
@@ -205,7 +205,7 @@ namespace CytoDetectViewer.ui.viewer
             execute();
         }
 
-        public override List<object> getResult<Object>()
+        public override List<object> getResult<T>()
         {
             return resultantObjects;
         }
@@ -249,7 +249,7 @@ namespace CytoDetectViewer.ui.viewer
             execute();
         }
 
-        public override List<object> getResult<Object>()
+        public override List<object> getResult<T>()
         {
             return resultantObjects;
         }
@@ -336,7 +336,7 @@ namespace CytoDetectViewer.ui.viewer
             execute();
         }
 
-        public override List<object> getResult<Object>()
+        public override List<object> getResult<T>()
         {
             return resultantObjects;
         }

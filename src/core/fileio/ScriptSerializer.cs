@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Text;
 using System.IO;
 using CytoDetectViewer.common;

@@ -1,8 +1,6 @@
-using CytoDetectViewer.common;
 using CytoDetectViewer.core.model;
 using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace CytoDetectViewer.ui.dialog
 {

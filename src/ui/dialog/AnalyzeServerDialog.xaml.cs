@@ -1,6 +1,5 @@
 using CytoDetectViewer.common;
 using CytoDetectViewer.core.model;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;

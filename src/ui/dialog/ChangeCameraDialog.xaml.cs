@@ -1,6 +1,4 @@
 using CytoDetectViewer.core.model;
-using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;

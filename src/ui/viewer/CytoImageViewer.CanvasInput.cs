@@ -1,7 +1,4 @@
 using CytoDetectViewer.ui.control;
-using CytoDetectViewer.ui.dialog;
-using CytoDetectViewer.core;
-using CytoDetectViewer.core.command;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Interop;
 
 namespace CytoDetectViewer.ui.viewer
 {

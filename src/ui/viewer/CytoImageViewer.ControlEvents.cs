@@ -1,17 +1,11 @@
 using CytoDetectViewer.common;
-using CytoDetectViewer.core.command;
 using CytoDetectViewer.core.model;
 using CytoDetectViewer.Properties;
 using CytoDetectViewer.ui.control;
 using CytoDetectViewer.ui.dialog;
-using log4net;
-using Microsoft.Win32;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO.Compression;
 using System.Linq;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -2,15 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Ink;
-using System.Windows.Media.Effects;
-using System.Windows.Threading;
-using System.Security.Cryptography;
-using Microsoft.Win32;
-using CytoDetectViewer.ui;
-using CytoDetectViewer.core.command;
 using CytoDetectViewer.ui.control;
-using CytoDetectViewer.core;
 
 namespace CytoDetectViewer.ui.viewer
 {

@@ -5,14 +5,11 @@ using CytoDetectViewer.ui.control;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using System.Windows.Documents;
-using System.Windows.Shapes;
 
 namespace CytoDetectViewer.ui.viewer
 {

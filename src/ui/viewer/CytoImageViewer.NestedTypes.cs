@@ -1,21 +1,6 @@
-using System;
-using System.Text;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Shapes;
-using Microsoft.Win32;
-using System.Diagnostics;
-using System.Collections.ObjectModel;
-using System.Windows.Threading;
-using System.Net.Sockets;
-using System.Threading;
-using CytoDetectViewer.core.model;
 using CytoDetectViewer.ui.control;
-using CytoDetectViewer.common;
-using CytoDetectViewer.Properties;
 
 namespace CytoDetectViewer.ui.viewer
 {

@@ -1,30 +1,17 @@
 using CytoDetectViewer.common;
 using CytoDetectViewer.core.fileio;
 using CytoDetectViewer.core.model;
-using CytoDetectViewer.Properties;
 using CytoDetectViewer.ui.control;
 using CytoDetectViewer.ui.dialog;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Reflection.Emit;
-using System.Runtime.InteropServices.ComTypes;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using System.Windows.Shell;
-using System.Windows.Media.Media3D;
-using System.Data;
-using log4net;
-using System.Runtime.Versioning;
-using System.Xml.Serialization;
 using Path = System.Windows.Shapes.Path;
 
 namespace CytoDetectViewer.ui.viewer

@@ -338,12 +338,11 @@ namespace CytoDetectViewer.ui.viewer
                         // 07 gives (77, 37).
                         double X = mousePosition.X - offset;
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         // The unshifted rectangle is drawn at mousePosition first, then the
                         // shifted marker is drawn with a white brush. Both sizes are fixed at 1.0.
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         // The tab is selected inside every matching branch and again after the
                         // chain.
                         offtargetTab.IsSelected = true;
@@ -355,10 +354,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -368,10 +366,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - offset;
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -381,10 +378,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -394,10 +390,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - offset;
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -407,10 +402,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -420,10 +414,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - offset;
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -433,10 +426,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -452,10 +444,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - offset;
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -465,10 +456,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -478,10 +468,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -491,10 +480,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - offset;
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -504,10 +492,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -517,10 +504,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -530,10 +516,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -543,10 +528,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -556,10 +540,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -569,10 +552,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -582,10 +564,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -595,10 +576,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -663,10 +643,9 @@ namespace CytoDetectViewer.ui.viewer
                         // btnPrev_Click.
                         double X = mousePosition.X - offset;
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -676,10 +655,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -689,10 +667,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - offset;
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -702,10 +679,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -715,10 +691,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - offset;
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -728,10 +703,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -741,10 +715,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - offset;
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -754,10 +727,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -767,10 +739,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - offset;
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -780,10 +751,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -793,10 +763,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -806,10 +775,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y - offset;
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -819,10 +787,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -832,10 +799,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -845,10 +811,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X + (targetPoint.X - offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -858,10 +823,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -871,10 +835,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y + (targetPoint.Y - offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -884,10 +847,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -897,10 +859,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }
@@ -910,10 +871,9 @@ namespace CytoDetectViewer.ui.viewer
 
                         double X = mousePosition.X - (targetPoint.X + offset);
                         double Y = mousePosition.Y - (targetPoint.Y + offset);
-                        double targetSize = 1.0;
 
                         DrawRectangle(pieceCanvas, mousePosition.X, mousePosition.Y, 1.0);
-                        DrawOffSet(pieceCanvas, X, Y, targetSize, Brushes.White);
+                        DrawOffSet(pieceCanvas, X, Y, 1.0, Brushes.White);
                         offtargetTab.IsSelected = true;
 
                     }

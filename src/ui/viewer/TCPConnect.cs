@@ -119,8 +119,8 @@ namespace CytoDetectViewer.ui.viewer
                 AddMessage(ref sendMessageText, modelParameter.TargetCorrectionIndex.ToString(), 1);              //対象亜型
 
                 string cellListText = String.Empty;
-                int iTempCnt = 0;
-                ObservableCollection<CheckCellData> pTempList = new ObservableCollection<CheckCellData>();
+                int checkedCount = 0;
+                ObservableCollection<CheckCellData> checkedCells = new ObservableCollection<CheckCellData>();
                 if (!String.IsNullOrEmpty(organName))
                 {
                     if(modelParameter.MarkingList != null)
@@ -129,15 +129,15 @@ namespace CytoDetectViewer.ui.viewer
                         {
                             if (data.Check)
                             {
-                                ++iTempCnt;
-                                pTempList.Add(data);
+                                ++checkedCount;
+                                checkedCells.Add(data);
                             }
                         }
                     }
                 }
                 // With no organ, no list or nothing checked, the field is "0" rather than an empty
                 // c().
-                if (iTempCnt == 0)
+                if (checkedCount == 0)
                 {
                     cellListText = "0";
                 }
@@ -146,7 +146,7 @@ namespace CytoDetectViewer.ui.viewer
                     // Checked cells are sent as c("A","B"). Substring drops the comma after the
                     // last name.
                     cellListText = "c(";
-                    foreach (CheckCellData cgData in pTempList)
+                    foreach (CheckCellData cgData in checkedCells)
                     {
                         if (cgData.Check)
                         {
@@ -161,8 +161,8 @@ namespace CytoDetectViewer.ui.viewer
 
 
                 cellListText = string.Empty;
-                iTempCnt = 0;
-                pTempList = new ObservableCollection<CheckCellData>();
+                checkedCount = 0;
+                checkedCells = new ObservableCollection<CheckCellData>();
                 if (!String.IsNullOrEmpty(organName))
                 {
                     if(modelParameter.ExcludeList != null)
@@ -171,20 +171,20 @@ namespace CytoDetectViewer.ui.viewer
                         {
                             if (data.Check)
                             {
-                                ++iTempCnt;
-                                pTempList.Add(data);
+                                ++checkedCount;
+                                checkedCells.Add(data);
                             }
                         }
                     }
                 }
-                if (iTempCnt == 0)
+                if (checkedCount == 0)
                 {
                     cellListText = "0";
                 }
                 else
                 {
                     cellListText = "c(";
-                    foreach (CheckCellData cgData in pTempList)
+                    foreach (CheckCellData cgData in checkedCells)
                     {
                         if (cgData.Check)
                         {
